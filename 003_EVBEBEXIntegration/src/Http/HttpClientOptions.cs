@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http.Headers;
+
+namespace EVBEBEX.Integration.Http
+{
+    /// <summary>
+    /// Carries client settings and default request headers; Headers has no initializer here, so it
+    /// must be assigned before AddHeader is called.
+    /// </summary>
+    public class HttpClientOptions
+    {
+        public Dictionary<string, string> Headers { get; set; }
+        public TimeSpan HttpClientTimeout { get; set; }
+        public int DefaultConnectionLimit { get; set; }
+        public int ConnectionLeaseTimeoutMs { get; set; }
+        public Uri EndPoint { get; set; }
+
+        public HttpClientOptions AddHeader(string name, string value)
+        {
+            if (string.IsNullOrWhiteSpace(name))
+                throw new ArgumentNullException("name");
+
+            // A blank value is ignored rather than stored, so it never overwrites an existing
+            // entry.
+            if (string.IsNullOrWhiteSpace(value))
+                return this;
+
+            if (Headers.ContainsKey(name))
+                Headers[name] = value;
+            else
+                Headers.Add(name, value);
+
+            return this;
+        }
+    }
+}

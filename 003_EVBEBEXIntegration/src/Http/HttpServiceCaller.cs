@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace EVBEBEX.Integration.Http
+{
+    public class HttpServiceCaller : IHttpServiceCaller, IDisposable
+    {
+        private bool _disposed = false;
+        private HttpClient _httpClient = null;
+
+        public async Task<T> CallService<T>(HttpClientOptions options, Func<HttpClient, Task<T>> func)
+        {
+            if (_disposed)
+                throw new ObjectDisposedException(GetType().Name);
+
+            // Client-wide settings are applied only on the first call; options passed to later
+            // calls change headers but not timeout, connection limit or lease timeout.
+            if (_httpClient == null)
+            {
+                // This limit is process-wide and affects every service point created afterwards,
+                // not just this caller.
+                ServicePointManager.DefaultConnectionLimit = options.DefaultConnectionLimit;
+                var sp = ServicePointManager.FindServicePoint(options.EndPoint);
+                if (sp != null)
+                    sp.ConnectionLeaseTimeout = options.ConnectionLeaseTimeoutMs;
+
+                _httpClient = new HttpClient();
+                _httpClient.Timeout = options.HttpClientTimeout;
+            }
+
+            // Headers are re-applied on every call, replacing earlier values of the same name, so
+            // concurrent calls with different options can see each other's headers.
+            foreach (var header in options.Headers)
+            {
+                if (_httpClient.DefaultRequestHeaders.Contains(header.Key))
+                    _httpClient.DefaultRequestHeaders.Remove(header.Key);
+
+                _httpClient.DefaultRequestHeaders.TryAddWithoutValidation(header.Key, header.Value);
+            }
+
+            var result = await func(_httpClient);
+
+            return result;
+        }
+
+
+        #region [ .dtor ]
+        ~HttpServiceCaller()
+        {
+            Dispose(false);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// The client is disposed only when disposing is true; from the finalizer the reference is
+        /// just dropped.
+        /// </summary>
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!_disposed)
+            {
+                if (disposing)
+                {
+                    _httpClient?.Dispose();
+                }
+
+                _httpClient = null;
+
+                _disposed = true;
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+
+namespace Cryptography2
+{
+    internal class TeaCipher
+    {
+        private const uint Delta = 0x9E3779B9;
+        private const uint Rounds = 32;
+
+        private static readonly uint[] key = { 0x00000000, 0x00000000, 0x00000000, 0x00000000 };
+
+        /// <summary>
+        /// Упаковка данных: длина, данные, дополнение до 8 байт, преобразование блоков
+        /// </summary>
+        public static byte[] Encrypt(object data, uint salt)
+        {
+            var source = (byte[])data;
+            uint[] s = new uint[4];
+            for (int j = 0; j < 4; j++)
+                s[j] = salt ^ key[j];
+            uint[] v = new uint[2];
+
+            byte[] text = new byte[GetPaddedLength(source.Length + 4)];
+            byte[] length = BitConverter.GetBytes(source.Length);
+            Array.Copy(length, text, length.Length);
+            Array.Copy(source, 0, text, length.Length, source.Length);
+
+            MemoryStream m = new MemoryStream(text);
+            try
+            {
+                int i = 0;
+                while (i < text.Length)
+                {
+                    v[0] = BitConverter.ToUInt32(text, i);
+                    v[1] = BitConverter.ToUInt32(text, i + 4);
+                    DecryptBlock(Rounds, v, s);
+                    m.Write(BitConverter.GetBytes(v[0]), 0, 4);
+                    m.Write(BitConverter.GetBytes(v[1]), 0, 4);
+                    i += 8;
+                }
+            }
+            finally
+            {
+                m.Dispose();
+            }
+            return text;
+        }
+
+        /// <summary>
+        /// Распаковка данных, длина которых кратна 8 байтам
+        /// </summary>
+        public static byte[] Decrypt(object data, uint salt)
+        {
+            var source = (byte[])data;
+            if (source.Length % 8 != 0)
+                throw new ArgumentException("Invalid data length.", nameof(data));
+
+            uint[] s = new uint[4];
+            for (int j = 0; j < 4; j++)
+                s[j] = salt ^ key[j];
+            uint[] v = new uint[2];
+
+            byte[] text = new byte[source.Length];
+            Array.Copy(source, text, source.Length);
+
+            MemoryStream m = new MemoryStream(text);
+            try
+            {
+                int i = 0;
+                while (i < text.Length)
+                {
+                    v[0] = BitConverter.ToUInt32(text, i);
+                    v[1] = BitConverter.ToUInt32(text, i + 4);
+                    DecryptBlock(Rounds, v, s);
+                    m.Write(BitConverter.GetBytes(v[0]), 0, 4);
+                    m.Write(BitConverter.GetBytes(v[1]), 0, 4);
+                    i += 8;
+                }
+            }
+            finally
+            {
+                m.Dispose();
+            }
+
+            var result = new byte[text.Length];
+            Array.Copy(text, 0, result, 0, text.Length);
+            return result;
+        }
+
+        private static int GetPaddedLength(int length)
+        {
+            return (length + 7) / 8 * 8;
+        }
+
+        private static void DecryptBlock(uint n, uint[] v, uint[] s)
+        {
+            uint y = v[0];
+            uint z = v[1];
+            uint sum = Delta * n;
+
+            for (uint p = 0; p < n; p++)
+            {
+                z -= ((y << 4 ^ y >> 5) + y) ^ (sum + s[(sum >> 11) & 3]);
+                sum -= Delta;
+                y -= ((z << 4 ^ z >> 5) + z) ^ (sum + s[sum & 3]);
+            }
+
+            v[0] = y;
+            v[1] = z;
+        }
+    }
+}

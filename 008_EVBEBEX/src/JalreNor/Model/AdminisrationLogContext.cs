@@ -1,0 +1,14 @@
+using Microsoft.Owin;
+using Microsoft.Owin.Security;
+
+namespace JalreNor.Model
+{
+    /// <summary>
+    /// Holds no state and only has a parameterless constructor.
+    /// </summary>
+    public class AdminisrationLogContext 
+    {
+
+        public AdminisrationLogContext() { }
+    }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Text;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Linq;
+
+namespace SIPWrap
+{
+    /// <summary>
+    /// Turns SIP destinations and raw phone strings into caller identifiers, stripping the
+    /// configured ignored characters and normalising the number.
+    /// </summary>
+    public class DestinationFormater : IDestinationFormater
+    {
+        internal readonly char[] ignoredChars;
+        internal TimeSpan timeout;
+        private Regex sipRegex;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public CallerIdentifier FromPhone(string phone)
+        {
+            if (string.IsNullOrWhiteSpace(phone))
+            {
+                // Blank input gives no identifier rather than an empty one.
+                return null;
+            }
+
+            CallerIdentifier m = new CallerIdentifier();
+            // Value keeps the untrimmed input, while Phone holds the trimmed form used for
+            // matching.
+            m.Value = phone;
+            m.Phone = phone.Trim();
+
+            return m;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public CallerIdentifier FromSip(string destination)
+        {
+            // Any failure in parsing, including a destination the regex does not match, returns
+            // null instead of throwing.
+            try
+            {
+                // When the regex does not match, sip stays null and the Split below throws, so an
+                // unmatched destination ends in the catch.
+                string sip = this.sipRegex.IsMatch(destination)
+                ? this.sipRegex.Match(destination).Groups[1].ToString()
+                : null;
+
+                var parts = sip.Split(new char[] { '@' });
+
+                // The user part before '@' is used, falling back to the whole destination when
+                // that part is empty, e.g. "@host" keeps the full string.
+                string phone = parts.Length == 0 || string.IsNullOrWhiteSpace(parts[0])
+                ? destination
+                : parts[0];
+
+                if (!string.IsNullOrWhiteSpace(phone))
+                {
+                    phone = RemoveIgnoredChars(phone);
+                }
+
+                if (!string.IsNullOrWhiteSpace(phone))
+                {
+                    // Normalisation runs after stripping, so the length checks see only kept
+                    // characters.
+                    phone = ConfigPhone(phone);
+                }
+
+                CallerIdentifier m = new CallerIdentifier();
+                m.Value = destination;
+                m.Sip = sip;
+                m.Phone = phone.Trim();
+
+                return m;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private string RemoveIgnoredChars(string phone)
+        {
+            if (string.IsNullOrWhiteSpace(phone))
+            {
+                return string.Empty;
+            }
+
+            StringBuilder or = new StringBuilder(phone.Length);
+            for (int a = 0; a < phone.Length; a++)
+            {
+                if (!this.ignoredChars.Contains(phone[a]))
+                    or.Append(phone[a]);
+            }
+
+            return or.ToString();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private string ConfigPhone(string phone)
+        {
+            if (string.IsNullOrWhiteSpace(phone))
+            {
+                return string.Empty;
+            }
+
+            long a;
+            // A ten-digit numeric string gets a leading 7, e.g. "9161234567" becomes
+            // "79161234567".
+            if (long.TryParse(phone, out a) && phone.Length == 10)
+            {
+                return "7" + phone;
+            }
+
+            // An eleven-character string starting with 8 has it rewritten to 7, e.g. "89161234567"
+            // becomes "79161234567"; digits are not checked here.
+            if (phone.Length == 11 && phone[0].Equals('8'))
+            {
+                return "7" + phone.Substring(1);
+            }
+
+            return phone;
+        }
+    }
+}
