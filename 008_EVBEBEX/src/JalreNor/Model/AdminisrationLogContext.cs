@@ -1,5 +1,4 @@
 using Microsoft.Owin;
-using Microsoft.Owin.Security;
 
 namespace JalreNor.Model
 {

@@ -122,9 +122,9 @@ namespace JalreNor.Model.Backgrouds
 
         private async Task ExecuteWithRetryAsync(IBackgroundService background, JobExecutionContext context, CancellationToken token)
         {
-            // Anything escaping ExecuteServiceAsync, including the cancelled delay or a failing
-            // GetNextExecutionDateTimeUtc, is logged here. The job restarts after a 30-second
-            // pause until the token is cancelled.
+            // Anything escaping ExecuteServiceAsync, such as a failing GetNextExecutionDateTimeUtc,
+            // is logged here. The job restarts after a 30-second pause until the token is
+            // cancelled; the delay cancelled by a stop ends the job quietly.
             while (!token.IsCancellationRequested)
             {
                 Exception exception;
@@ -133,6 +133,10 @@ namespace JalreNor.Model.Backgrouds
                     await ExecuteServiceAsync(background, context, token);
 
                     exception = null;
+                }
+                catch (OperationCanceledException) when (token.IsCancellationRequested)
+                {
+                    break;
                 }
                 catch (Exception err)
                 {

@@ -117,9 +117,9 @@ namespace JalreNor.Model.Buckups
                     result = date.Date;
                     break;
                 case BackupPeriod.EveryWeek:
-                    // DayOfWeek counts from Sunday as 0, so a Wednesday (3) moves back 2 days to
-                    // Monday.
-                    result = date.AddDays(1 - (int) date.DayOfWeek).Date;
+                    // DayOfWeek counts from Sunday as 0, so a Wednesday (3) moves back 2 days and
+                    // a Sunday 6 days, to Monday.
+                    result = date.AddDays(-(((int) date.DayOfWeek + 6) % 7)).Date;
                     break;
                 case BackupPeriod.EveryMonth:
                     var resultDate = date.Date;

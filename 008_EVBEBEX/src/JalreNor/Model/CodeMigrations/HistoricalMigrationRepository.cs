@@ -1,4 +1,5 @@
 using JalreNor.Model.Database;
+using Microsoft.Extensions.Logging;
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
@@ -13,6 +14,8 @@ namespace JalreNor.Model.CodeMigrations
     /// </summary>
     public class HistoricalMigrationRepository : DatabaseContext<HistoricalCodeMigration>, IHistoricalMigrationRepository
     {
+        public HistoricalMigrationRepository(ILogger logger, DbParameters parameters) : base(logger, parameters) { }
+
         public async Task<HistoricalCodeMigration> AddItemAsync( string handlerName, string description)
         {
             var value = new HistoricalCodeMigration

@@ -2,7 +2,7 @@ using Localization;
 using SimpleMigrations;
 
 namespace JalreNor.Model.Database {
-    [DatabaseMigration("System", 1)]
+    [DatabaseMigration("System.ConnectionString", 1)]
     public class CodeMigrationsV1 : Migration {
         /// <summary>
         /// Undoing this migration does nothing.

@@ -1,0 +1,8 @@
+namespace JalreNor.Model.Threads
+{
+    public enum ThreadInputStatus
+    {
+        Stopped,
+        Listening
+    }
+}
