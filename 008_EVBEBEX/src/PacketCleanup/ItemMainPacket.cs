@@ -265,7 +265,7 @@ namespace EVBEBEX.Protocols
         /// </summary>
         /// <param name="value">число для преобразования</param>
         /// <returns>число в 16-ом виде</returns>
-        public static string IntToHex(string value)
+        public static string IntToHex(this string value)
         {
             try
             {

@@ -17,6 +17,8 @@ namespace JalreNor.Model
 
         public int BackupRetainDays { get; set; }
 
+        public List<ThreadInputParameters> InputThreads { get; set; } = new List<ThreadInputParameters>();
+
         public List<ThreadOutputParameters> OutputThreads { get; set; } = new List<ThreadOutputParameters>();
     }
 }

@@ -1,4 +1,5 @@
 using CYSANIX.Sockets.Arguments;
+using ByteBuffers;
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -448,7 +449,7 @@ namespace CYSANIX.Sockets.Tcp
                         if (Length > 0)
                         {
                             //Принятые данные передаем буферу сборки
-                            MessageBuffer.AppendAndLockBlock(Buffer, Length);
+                            MessageBuffer.AppendBytes(Buffer, Length);
 
                             //Если в сокете больше нет данных
                             if (Socket.Available <= 0)
@@ -458,11 +459,11 @@ namespace CYSANIX.Sockets.Tcp
                                 // Data sent as one block but arriving in separate bursts is raised
                                 // as several messages, and two blocks that arrive together are
                                 // raised as one.
-                                RaiseReceive(MessageBuffer.GetBlockAndUnlock());
+                                RaiseReceive(MessageBuffer.Bytes);
                                 // The assembly buffer must be cleared right after its block is
                                 // taken, or the next message would start with the bytes already
                                 // raised.
-                                MessageBuffer.ClearAndUnlock();
+                                MessageBuffer.ClearBytes();
                             }
 
                             //Забираем данные из сети

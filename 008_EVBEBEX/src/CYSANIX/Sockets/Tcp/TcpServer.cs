@@ -438,17 +438,17 @@ namespace CYSANIX.Sockets.Tcp
                     int rlen = Client.Socket.EndReceive(e);
                     if (rlen > 0)
                     {
-                        Client.ReceiveBuffer.Append(Client.Buffer, rlen);
+                        Client.ReceiveBuffer.AppendBytes(Client.Buffer, rlen);
                         // A read that fills the buffer exactly and leaves nothing queued is
                         // delivered at once; a message split across TCP segments that arrive apart
                         // is delivered as several pieces, and two messages already queued together
                         // are delivered as one.
                         if (Client.Socket.Available <= 0)
                         {
-                            ReceiveMessageRun(Client.SocketID, Client.ReceiveBuffer.GetData());
+                            ReceiveMessageRun(Client.SocketID, Client.ReceiveBuffer.Bytes);
                             // Reset only after GetData has produced the array handed to the event
                             // task, so the next read starts an empty accumulation.
-                            Client.ReceiveBuffer.Reset();
+                            Client.ReceiveBuffer.ClearBytes();
                         }
                         // The next receive is posted only after the current chunk is appended, so
                         // at most one receive per client is pending and the shared Buffer is never

@@ -1,5 +1,6 @@
 #region
 
+using ByteBuffers;
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -408,14 +409,14 @@ namespace CYSANIX.Sockets.Udp
                             // more is waiting on the socket, the accumulated bytes are raised as
                             // one ReceiveMessage and the buffer is reset. A burst of back-to-back
                             // datagrams can therefore arrive as a single event.
-                            reader.XWVddWdSGp(GetBuffer(), recivebyte);
+                            reader.AppendBytes(GetBuffer(), recivebyte);
                             // Available only counts bytes still queued in the socket. If it is
                             // zero, no further datagram is pending yet, so the data gathered so
                             // far is treated as complete.
                             if (s.Available <= 0)
                             {
-                                OnDataReceived(reader.xRYdPcfC5t());
-                                reader.Ic4dHbWuZq();
+                                OnDataReceived(reader.Bytes);
+                                reader.ClearBytes();
                             }
 
                             // Re-arms the receive only after the data has been handed off. Each

@@ -1,6 +1,5 @@
 using EVBEBEX.Protocols.Arguments;
 using EVBEBEX.Protocols.Interfaces;
-using EVBEBEX.Protocols.Options;
 using PacketCleanup;
 using System;
 using System.IO.Ports;

@@ -369,7 +369,7 @@ namespace EVBEBEX.Protocols.BaseClasses
         {
             switch (e)
             {
-                case CYSANIX.Sockets.ServerStatus.Listen:
+                case CYSANIX.Sockets.ServerStatus.Start:
                     // ServerListening follows the listener state reported by the socket library,
                     // not the Start and Stop calls.
                     this.ServerListening = true;

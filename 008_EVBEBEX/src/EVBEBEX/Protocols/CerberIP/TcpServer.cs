@@ -33,6 +33,10 @@ namespace EVBEBEX.Protocols.CerberIP
             }
         }
 
+        public TcpServer() : base() { }
+
+        public TcpServer(int port) : base(port) { }
+
         protected internal override void SocketServer_ReceiveMessage(object sender, ReceiveServerArgs e)
         {
             base.SocketServer_ReceiveMessage(sender, e);
@@ -49,7 +53,7 @@ namespace EVBEBEX.Protocols.CerberIP
 
                     switch (kind)
                     {
-                        case PacketDefinitions.PacketKind.KeepAlive:
+                        case PacketDefinitions.PacketKind.Reqest:
                             SessionsManager.TouchSessionsBySocket(e.ClientID);
                             continue;
 
@@ -114,7 +118,7 @@ namespace EVBEBEX.Protocols.CerberIP
 
         private void AnswerMessage(IntPtr client, string message)
         {
-            Send(client, PacketBuilder.StringToByte(message));
+            Send(client, PacketBuilder.ToPacketBytes(message));
         }
 
         /// <summary>
@@ -129,7 +133,7 @@ namespace EVBEBEX.Protocols.CerberIP
             {
                 var sesion = sessiones[i];
 
-                AnswerMessage(sesion.SocketID, PacketBuilder.BuildArmCommand(obj_number, "000"));
+                AnswerMessage(sesion.SocketID, PacketBuilder.BuildSerialCommand(obj_number, "000"));
             }
         }
 
@@ -147,7 +151,7 @@ namespace EVBEBEX.Protocols.CerberIP
             {
                 var sesion = sessiones[i];
 
-                AnswerMessage(sesion.SocketID, PacketBuilder.BuildArmCommand(obj_number, user.ToString()));
+                AnswerMessage(sesion.SocketID, PacketBuilder.BuildSerialCommand(obj_number, user.ToString()));
             }
         }
 

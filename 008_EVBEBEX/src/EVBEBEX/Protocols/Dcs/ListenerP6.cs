@@ -51,11 +51,11 @@ namespace EVBEBEX.Protocols.Dcs
         {
             try
             {
-                if (PacketStore.PacketParser.IsValidFrame(ByteBuff))
+                if (PacketParser.IsValidFrame(ByteBuff))
                 {
-                    foreach (Packets2.ItemRecord item in PacketStore.PacketParser.ParseMarkedRecords(ByteBuff))
+                    foreach (ItemRecord item in PacketParser.ParseMarkedRecords(ByteBuff))
                     {
-                        var ItemMain = (ItemMainPacket)PacketStore.PacketParser.BuildMainPacket(item);
+                        var ItemMain = (ItemMainPacket)PacketParser.BuildMainPacket(item);
 
                         if (ItemMain == null)
                             continue;

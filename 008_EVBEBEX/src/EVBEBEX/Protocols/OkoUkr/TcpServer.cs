@@ -1,6 +1,5 @@
 using CYSANIX.Sockets.Value;
 using CYSANIX.Sockets.Arguments;
-using static EVBEBEX.Protocols.BaseClasses.ProtectorProtocolServer;
 using System;
 using EVBEBEX.Protocols.BaseClasses;
 

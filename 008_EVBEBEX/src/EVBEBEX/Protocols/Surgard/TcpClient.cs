@@ -60,18 +60,18 @@ namespace EVBEBEX.Protocols.Surgard
 					{
 						// When no current packet exists the ACK is ignored and nothing new is
 						// sent.
-						if (DequeueItem(NuVV8XWfTQ) != null)
+						if (DequeueItem(SendQueue) != null)
 						{
-							CallSendStatus((ItemMainPacket)DequeueItem(NuVV8XWfTQ));
-							CompleteItem(NuVV8XWfTQ);
-							SendQueuedPacket(this, GetQueuedData(NuVV8XWfTQ));
+							CallSendStatus((ItemMainPacket)DequeueItem(SendQueue));
+							CompleteItem(SendQueue);
+							SendQueuedPacket(this, GetQueuedData(SendQueue));
 						}
 					}
 					else if (answer == 21)
 					{
 						// 21 is ASCII NAK. The rejected packet is removed from the queue, but
 						// nothing further is sent from this branch.
-						CompleteItem(NuVV8XWfTQ);
+						CompleteItem(SendQueue);
 					}
 				}
 			}

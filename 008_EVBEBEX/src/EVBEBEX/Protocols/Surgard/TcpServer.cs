@@ -1,6 +1,5 @@
 using CYSANIX.Sockets.Value;
 using CYSANIX.Sockets.Arguments;
-using static EVBEBEX.Protocols.BaseClasses.ProtectorProtocolServer;
 using System;
 using EVBEBEX.Protocols.BaseClasses;
 using PacketDecoding;
@@ -15,6 +14,11 @@ namespace EVBEBEX.Protocols.Surgard
     {
         #region *** Public properties ***
         public override ProtocolType DataType { get; } = ProtocolType.Surgard;
+        #endregion
+
+        #region *** Constructor ***
+        public TcpServer() : base() { }
+        public TcpServer(int port) : base(port) { }
         #endregion
 
         #region *** Client info ***
