@@ -13,8 +13,8 @@ namespace EVBEBEX.Protocols.Dcs
     public class ListenerP6 : BaseComPort
     {
         private Handshake handshake;
-        private int bufferInput;
-        private int bufferOutput;
+        private int bufferInput = 1024;
+        private int bufferOutput = 1024;
         private bool dtrEnable;
 
         /// <summary>
