@@ -1,6 +1,5 @@
 using EVBEBEX.DBExchange.Arguments;
 using EVBEBEX.DBExchange.Data;
-using EVBEBEX.DBExchange.Helpers;
 using EVBEBEX.DBExchange.Interface;
 using System;
 using System.Collections.Generic;

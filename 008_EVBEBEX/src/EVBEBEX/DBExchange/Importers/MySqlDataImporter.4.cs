@@ -42,7 +42,7 @@ namespace EVBEBEX.DBExchange.Importers
                                             Name = reader["ObjectName"].ToString(),
                                             City = reader["City2"].ToString(),
                                             Region = reader["RegionName"].ToString(),
-                                            Adds = GetFullAddress(reader["Street2"].ToString(), reader["Building2"].ToString(), reader["Block2"].ToString(), reader["Flat2"].ToString(), reader["Index2"].ToString())
+                                            Adds = GetFullAddress(reader["Street2"].ToString(), reader["Building2"].ToString(), string.Empty, reader["Flat2"].ToString(), reader["Index2"].ToString())
                                         };
                                         // Id and Number come from the same column, so both tests
                                         // check the same value: for example idObject "12" passes
@@ -105,7 +105,7 @@ namespace EVBEBEX.DBExchange.Importers
                                     row.Name = reader["ObjectName"].ToString();
                                     row.City = reader["City2"].ToString();
                                     row.Region = reader["RegionName"].ToString();
-                                    row.Adds = GetFullAddress(reader["Street2"].ToString(), reader["Building2"].ToString(), reader["Block2"].ToString(), reader["Flat2"].ToString(), reader["Index2"].ToString());
+                                    row.Adds = GetFullAddress(reader["Street2"].ToString(), reader["Building2"].ToString(), string.Empty, reader["Flat2"].ToString(), reader["Index2"].ToString());
                                     if (row.Id > 0 && int.Parse(row.Number) > 0)
                                     {
                                         return row;

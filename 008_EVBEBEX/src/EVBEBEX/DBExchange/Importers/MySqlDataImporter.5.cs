@@ -23,9 +23,7 @@ namespace EVBEBEX.DBExchange.Importers
                 {
                     if (connect.State == ConnectionState.Open)
                     {
-                        // The address is selected as userAddres, while the row builder reads
-                        // City2, Street2, Building2, Flat2 and Index2, which this query does not
-                        // select.
+                        // The address is selected as userAddres and read as one text.
                         using (var command = new MySqlCommand("SELECT o.idCardUsers AS idCardUser, o.IDObject AS idObject, o.Name AS useName, o.Position AS userPosition, o.TabelNumber AS userKey, o.PhoneMain AS userPhoneMobile, o.PhoneWork AS userPhoneWork, o.PhoneHome AS userPhoneHome, o.Address AS userAddres FROM cardusers AS o;", connect))
                         {
                             using (var reader = command.ExecuteReader())
@@ -47,7 +45,7 @@ namespace EVBEBEX.DBExchange.Importers
                                             PhoneMobile = reader["userPhoneMobile"].ToString(),
                                             PhoneWork = reader["userPhoneWork"].ToString(),
                                             PhoneHome = reader["userPhoneHome"].ToString(),
-                                            Adds = GetUserAddress(reader["City2"].ToString(), reader["Street2"].ToString(), reader["Building2"].ToString(), reader["Flat2"].ToString(), reader["Index2"].ToString())
+                                            Adds = reader["userAddres"].ToString()
                                         };
                                         // ObjectID and ObjectNumber come from the same column, so
                                         // the last two tests always agree. A row is kept only if
@@ -114,7 +112,7 @@ namespace EVBEBEX.DBExchange.Importers
                                             PhoneMobile = reader["userPhoneMobile"].ToString(),
                                             PhoneWork = reader["userPhoneWork"].ToString(),
                                             PhoneHome = reader["userPhoneHome"].ToString(),
-                                            Adds = GetUserAddress(reader["City2"].ToString(), reader["Street2"].ToString(), reader["Building2"].ToString(), reader["Flat2"].ToString(), reader["Index2"].ToString())
+                                            Adds = reader["userAddres"].ToString()
                                         };
                                         if (row.Id > 0 && row.ObjectID > 0 && int.Parse(row.ObjectNumber) > 0)
                                         {
