@@ -1,18 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http.Headers;
 
 namespace EVBEBEX.Integration.Http
 {
     /// <summary>
-    /// Carries client settings and default request headers; Headers has no initializer here, so it
-    /// must be assigned before AddHeader is called.
+    /// Carries client settings and default request headers; the timeout and connection limit start
+    /// at the framework's defaults.
     /// </summary>
     public class HttpClientOptions
     {
-        public Dictionary<string, string> Headers { get; set; }
-        public TimeSpan HttpClientTimeout { get; set; }
-        public int DefaultConnectionLimit { get; set; }
+        public Dictionary<string, string> Headers { get; set; } = new Dictionary<string, string>();
+        public TimeSpan HttpClientTimeout { get; set; } = TimeSpan.FromSeconds(100);
+        public int DefaultConnectionLimit { get; set; } = ServicePointManager.DefaultConnectionLimit;
         public int ConnectionLeaseTimeoutMs { get; set; }
         public Uri EndPoint { get; set; }
 

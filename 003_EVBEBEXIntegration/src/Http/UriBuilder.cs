@@ -10,7 +10,7 @@ namespace EVBEBEX.Integration.Http
     {
         public string BaseUrl { get; set; }
         public string Path { get; set; }
-        public Dictionary<string, object> Params { get; private set; }
+        public Dictionary<string, object> Params { get; private set; } = new Dictionary<string, object>();
 
         public UriBuilder SetBaseUrl(string value)
         {
@@ -25,7 +25,7 @@ namespace EVBEBEX.Integration.Http
         }
 
         /// <summary>
-        /// Params has no initializer here, so it must be assigned before values are set; a repeated
+        /// A repeated
         /// key overwrites the earlier value.
         /// </summary>
         public UriBuilder SetParam(string key, object value)

@@ -7,14 +7,7 @@ namespace EVBEBEX.Integration.Http
 {
     public class WebClientBuilder
     {
-        public Dictionary<string, string> Headers { get; private set; }
-
-        static WebClientBuilder()
-        {
-            // Registers the code-page encodings so that Encoding.GetEncoding can resolve names
-            // beyond the small built-in set under .NET Standard.
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-        }
+        public Dictionary<string, string> Headers { get; private set; } = new Dictionary<string, string>();
 
         public WebClientBuilder AddUserAgent(string name)
         {
@@ -52,7 +45,7 @@ namespace EVBEBEX.Integration.Http
         }
 
         /// <summary>
-        /// Headers has no initializer here, so it must be assigned first; blank values are skipped
+        /// Blank values are skipped
         /// and an existing name is overwritten.
         /// </summary>
         public WebClientBuilder AddHeader(string name, string value)

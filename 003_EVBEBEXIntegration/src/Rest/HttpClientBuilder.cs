@@ -14,7 +14,7 @@ namespace EVBEBEX.Integration.Rest {
         /// <summary>
         /// Http-заголовки
         /// </summary>
-        public Dictionary<string, string> Headers { get; private set; }
+        public Dictionary<string, string> Headers { get; private set; } = new Dictionary<string, string>();
 
         /// <summary>
         /// Добавление заголовка user-agent

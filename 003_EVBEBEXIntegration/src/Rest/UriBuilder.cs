@@ -20,7 +20,7 @@ namespace EVBEBEX.Integration.Rest {
         /// <summary>
         /// URL-параметры
         /// </summary>
-        public Dictionary<string, object> Params { get; private set; }
+        public Dictionary<string, object> Params { get; private set; } = new Dictionary<string, object>();
 
         /// <summary>
         /// Определяет урл доступа к сервису
