@@ -39,12 +39,12 @@ namespace JalreNor.Tests
                 var run = Task.Run(() => Program.Run(provider, settings, stop));
                 try
                 {
+                    var url = $"http://127.0.0.1:{settings.WebApiPort}/threads/";
                     using (var client = new HttpClient())
+                    using (var anonymous = await TestHelpers.GetWhenListening(client, url + "input"))
                     using (var stationConnection = await station.AcceptTcpClientAsync())
                     using (var panel = new System.Net.Sockets.TcpClient("127.0.0.1", inputPort))
                     {
-                        var url = $"http://127.0.0.1:{settings.WebApiPort}/threads/";
-                        var anonymous = await TestHelpers.GetWhenListening(client, url + "input");
                         Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
                         client.DefaultRequestHeaders.Add("X-Api-Key", "wrong-key");
                         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync(url + "input")).StatusCode);

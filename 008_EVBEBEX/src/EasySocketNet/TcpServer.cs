@@ -511,7 +511,7 @@ namespace EasySocketNet
                 byteCount = socket.EndReceive(ar);
                 if (byteCount > 0)
                 {
-                    client.SetContentLength(byteCount);
+                    client.TryAddToBuffer(byteCount);
 
                     // OnReceive fires only once the socket reports no more pending bytes, so
                     // several reads can be gathered into one payload; if bytes keep arriving, each

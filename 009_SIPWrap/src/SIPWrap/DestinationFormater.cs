@@ -17,6 +17,16 @@ namespace SIPWrap
         private Regex sipRegex;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public DestinationFormater()
+        {
+            // Characters that only decorate a phone number.
+            this.ignoredChars = new[] { '+', '-', '(', ')', ' ' };
+            this.timeout = TimeSpan.FromMilliseconds(500);
+            // The address pattern DestinationInfo uses: what follows "sip:" up to '>' or ';'.
+            this.sipRegex = new Regex(@"sip:(.+)[>;]", RegexOptions.None, this.timeout);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public CallerIdentifier FromPhone(string phone)
         {
             if (string.IsNullOrWhiteSpace(phone))

@@ -1,7 +1,6 @@
 using System.Text;
 using System.Runtime.CompilerServices;
 using System.Linq;
-using Microsoft.Extensions.Logging;
 
 namespace SIPWrap
 {
@@ -40,7 +39,8 @@ namespace SIPWrap
         public bool TrySet(char value, int timeoutFilters)
         {
             // A rejected tone leaves both the buffer and Last unchanged.
-            if (!this.filter.TrySet(value, timeoutFilters))
+            this.filter.TimeFilter = timeoutFilters;
+            if (!this.filter.TryInput(0, value.ToString()))
             {
                 return false;
             }

@@ -193,7 +193,8 @@ namespace CYSANIX.SqliteWrapper
             string query = "SELECT name FROM sqlite_master WHERE type = @type AND name = @hash";
             Dictionary<string, object> query_params = new Dictionary<string, object>()
             {
-                { "@hash", name }
+                { "type", "table" },
+                { "hash", name }
             };
             object scalar = ExecuteScalar(query, query_params);
             // A table counts as present only when the lookup returns a non-blank name. Null and
@@ -562,7 +563,7 @@ namespace CYSANIX.SqliteWrapper
                 {
                     // Each name in where_and expects a parameter of the same name, such as "id"
                     // needing "@id", bound by the caller.
-                    qw_and += where_and[i] + " = @" + where_and[i];
+                    qw_and += " AND " + where_and[i] + " = @" + where_and[i];
                     if (i < where_and.Length - 1)
                     {
                         qw_and += " ";

@@ -147,8 +147,9 @@ namespace JalreNor.Model.Database
             // Get the entity type info
             var typeInfo = inheritsFrom.GetTypeInfo();
 
-            // if type info represents an interface or abstract class return false
-            if (typeInfo.IsInterface || typeInfo.IsAbstract)
+            // if type info represents an interface, an abstract class or an open generic map
+            // (a base such as DommelEntityMapExt<T>) return false
+            if (typeInfo.IsInterface || typeInfo.IsAbstract || typeInfo.IsGenericTypeDefinition)
             {
                 return false;
             }

@@ -1,0 +1,9 @@
+namespace SqlTableAssistant.Interface
+{
+    /// <summary>
+    /// Data base configuration
+    /// </summary>
+    public interface ISqlConfig
+    {
+    }
+}
