@@ -364,10 +364,12 @@ namespace CYSANIX.Sockets.Udp
                     }
                 }
 
+                // The receive callback that the close completes may clear the field meanwhile, so
+                // the socket taken above is the one closed.
                 if (GetSocket() != null)
                 {
-                    GetSocket().Close();
-                    GetSocket().Dispose();
+                    socket.Close();
+                    socket.Dispose();
                 }
 
                 SetSocket(null);
