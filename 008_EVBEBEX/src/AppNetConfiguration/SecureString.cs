@@ -43,7 +43,7 @@ namespace AppNetConfiguration
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                obscuredValue = TryParse(value, out SecureString secureString) ? secureString.obscuredValue : string.Empty;
+                obscuredValue = TryParse(value, localEncoding, localSeed, out SecureString secureString) ? secureString.obscuredValue : string.Empty;
             }
         }
 
