@@ -72,13 +72,16 @@ namespace JalreNor.Tests
 
             var client = new CYSANIX.Sockets.Udp.UdpClient();
             var answers = new ConcurrentQueue<string>();
+            var sent = new ConcurrentQueue<int>();
             client.ReceiveMessage += (s, e) => answers.Enqueue(e.MessageString);
+            client.SendMessage += (s, e) => sent.Enqueue(e.TotalBytes);
             client.Connect("127.0.0.1", port);
             TestHelpers.WaitUntil(() => client.ConnectedStatus);
             client.Send("hello");
             TestHelpers.WaitUntil(() => received.Any(r => r.Text == "hello"));
             server.Send(received.First().From, "welcome");
             TestHelpers.WaitUntil(() => answers.Contains("welcome"));
+            TestHelpers.WaitUntil(() => sent.Contains(5));
 
             client.Disconnect();
             Assert.False(client.ConnectedStatus);
@@ -152,6 +155,7 @@ namespace JalreNor.Tests
             Assert.Matches("^[0-9A-F]+$", hidden);
             Assert.Equal("пароль", SecureString.Parse(hidden, Encoding.UTF8, 9).ToString());
             Assert.NotEqual("пароль", SecureString.Parse(hidden, Encoding.UTF8, 10).ToString());
+            Assert.Equal("пароль", (string)new SecureString("", Encoding.UTF8, 9) { SecureValue = hidden });
             Assert.True(SecureString.TryParse(new SecureString("abc").SecureValue, out var parsed));
             Assert.Equal("abc", (string)parsed);
             Assert.False(SecureString.TryParse("not hex", out _));

@@ -318,9 +318,7 @@ namespace CYSANIX.Sockets.Udp
                 {
                     try
                     {
-                        // SendMessage is never raised from here, because OnDataSent is not called
-                        // in this method.
-                        GetSocket().SendTo(value, remoteEndPoint);
+                        OnDataSent(GetSocket().SendTo(value, remoteEndPoint));
                     }
                     catch (SocketException e)
                     {

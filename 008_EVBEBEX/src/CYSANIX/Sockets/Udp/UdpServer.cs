@@ -214,12 +214,13 @@ namespace CYSANIX.Sockets.Udp
 
         private void ReceiveCallBack(IAsyncResult ar)
         {
-            if (udpSocket != null && isListen)
+            Socket socket = udpSocket;
+            if (socket != null && isListen)
             {
                 try
                 {
                     EndPoint ep = (EndPoint)ar.AsyncState;
-                    int len = udpSocket.EndReceiveFrom(ar, ref ep);
+                    int len = socket.EndReceiveFrom(ar, ref ep);
 
                     // A zero-length datagram raises no ReceiveMessage event, though receiving
                     // still continues.
@@ -245,7 +246,15 @@ namespace CYSANIX.Sockets.Udp
                     // The end point passed in is only a placeholder of the right address family;
                     // EndReceiveFrom fills in the actual sender.
                     EndPoint ep = new IPEndPoint(IPAddress.Any, this.port);
-                    udpSocket.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref ep, new AsyncCallback(ReceiveCallBack), ep);
+                    // Stop closes and clears the socket under its lock, so the receive is
+                    // re-armed only while the server still listens on the socket it took.
+                    lock (socket)
+                    {
+                        if (isListen && udpSocket == socket)
+                        {
+                            socket.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref ep, new AsyncCallback(ReceiveCallBack), ep);
+                        }
+                    }
                 }
             }
             else
