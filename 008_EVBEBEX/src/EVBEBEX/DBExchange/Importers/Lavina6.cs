@@ -441,17 +441,13 @@ namespace EVBEBEX.DBExchange.Importers
                             {
                                 try
                                 {
-                                    // Every field lookup that throws, such as a missing column or
-                                    // a non-numeric Id, drops the whole row through the catch
-                                    // below.
+                                    // A non-numeric Id or ObjectId drops the whole row through the
+                                    // catch below.
                                     var data = new ExUser()
                                     {
                                         Id = int.Parse(reader["Id"].ToString()),
                                         ObjectID = int.Parse(reader["ObjectId"].ToString()),
                                         Name = reader["Name"].ToString(),
-                                        KeyNumber = reader["KeyCode"].ToString(),
-                                        PhoneMobile = reader["Note"].ToString(),
-                                        Adds = reader["Adds"].ToString(),
                                     };
 
                                     // Users without a positive Id or a positive owning site Id are
@@ -513,9 +509,6 @@ namespace EVBEBEX.DBExchange.Importers
                                             ObjectID = int.Parse(reader["ObjectId"].ToString()),
                                             ObjectNumber = number,
                                             Name = reader["Name"].ToString(),
-                                            KeyNumber = reader["KeyCode"].ToString(),
-                                            PhoneMobile = reader["Note"].ToString(),
-                                            Adds = reader["Adds"].ToString(),
                                         };
 
                                         if (data.Id > 0 && data.ObjectID > 0)

@@ -161,7 +161,7 @@ namespace EVBEBEX.DBExchange.Importers
             stringBuilder.Append(_file);
             stringBuilder.Append(";Jet OLEDB:Database Password=");
             stringBuilder.Append(_password);
-            stringBuilder.Append(";Jet OLEDB:System database=\"");
+            stringBuilder.Append(";Jet OLEDB:System database=\"\"");
             return stringBuilder.ToString();
         }
 
