@@ -34,7 +34,7 @@ namespace JalreNor.Tests
         }
 
         [Fact]
-        public void MySqlImporter_ConnectsToPcn_ButTheGivenZoneAndSingleSiteQueriesFailOnMariaDb()
+        public void MySqlImporter_ImportsAllSitesAndASingleSite_FromPcn()
         {
             var sql = new[]
             {
@@ -66,13 +66,17 @@ namespace JalreNor.Tests
             var errors = Errors(importer);
 
             Assert.True(importer.TestConnection());
-            var all = importer.ImportAll();
-            var single = importer.ImportSingle("12");
-
-            Assert.False(all.Success);
-            Assert.False(single.Success);
-            Assert.Equal("Ошибка подключения к базе данных", all.ErrorText);
-            TestHelpers.WaitUntil(() => errors.Any(e => e.Contains("idRoomsZone") && e.Contains("ambiguous")) && errors.Any(e => e.Contains("Unknown column 'idObject'")));
+            foreach (var result in new[] { importer.ImportAll(), importer.ImportSingle("12") })
+            {
+                Assert.True(result.Success, string.Join("; ", errors));
+                Assert.True(result.Time >= TimeSpan.Zero);
+                var data = result.Data;
+                Assert.Equal(new[] { 12 }, data.ListObject.Select(o => o.Id));
+                Assert.Equal(new[] { (12, 1, "Hall") }, data.ListSection.Select(x => (x.ObjectID, x.Number, x.Name)));
+                Assert.Equal(new[] { (12, "3", "Door") }, data.ListZone.Select(z => (z.ObjectID, z.Number, z.Name)));
+                Assert.Equal(new[] { (12, "Ivan") }, data.ListUser.Select(u => (u.ObjectID, u.Name)));
+            }
+            Assert.Empty(errors);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -131,7 +132,14 @@ namespace JalreNor.Tests
             Assert.True(db.ExecuteNonQuery(db.GenerateQueryUpdate("people", new Dictionary<string, object> { ["age"] = 31 }, new[] { "id" }),
                 new Dictionary<string, object> { ["age"] = 31, ["id"] = id }));
             Assert.Equal(31L, db.ExecuteScalar("SELECT age FROM people WHERE name = @name", new Dictionary<string, object> { ["name"] = "Ivan" }));
-            Assert.True(db.ExecuteNonQuery("INSERT INTO events (time) VALUES (@time)", new Dictionary<string, object> { ["time"] = new DateTime(2026, 1, 2, 3, 4, 5).ToStringDatabase() }));
+            var culture = Thread.CurrentThread.CurrentCulture;
+            // A culture with another calendar writes the same Gregorian text.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                Assert.True(db.ExecuteNonQuery("INSERT INTO events (time) VALUES (@time)", new Dictionary<string, object> { ["time"] = new DateTime(2026, 1, 2, 3, 4, 5).ToStringDatabase() }));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
             using (var reader = db.ExecuteSelect("SELECT name FROM people ORDER BY id"))
             {
                 var names = new List<string>();

@@ -73,8 +73,8 @@ namespace JalreNor.Tests
             var (server, received, panel) = Start(ProtocolType.Almaz711);
             using (panel)
             {
-                // Odd length: the older format, a 4-digit header then two-digit codes.
-                Send(panel, new byte[] { 0x10 }.Concat(Encoding.ASCII.GetBytes("80120A0B1")).Concat(new byte[] { 0x10 }).ToArray());
+                // Even length: the older format, a 4-digit header then two-digit codes.
+                Send(panel, new byte[] { 0x10 }.Concat(Encoding.ASCII.GetBytes("80120A0B")).Concat(new byte[] { 0x10 }).ToArray());
                 TestHelpers.WaitUntil(() => received.Main.Count == 2);
 
                 Assert.All(received.Main, p => Assert.Equal(("1", "18"), (p.Receiver, p.Number)));
@@ -194,18 +194,19 @@ namespace JalreNor.Tests
         [Fact]
         public void DcsP6_ParsesMarkedRecords_IntoEvents()
         {
-            var frame = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x12, 0x34, 0x56, 0x78, 0x9A, 0xBC, 0xAA, 0x00 };
+            // Two frames, each ten bytes and its 0xAA marker; the first has no marker before it.
+            var frames = new byte[] { 0x01, 0x02, 0x00, 0x12, 0x34, 0x56, 0x78, 0x9A, 0xBC, 0x00, 0xAA, 0x01, 0x02, 0x00, 0x54, 0x32, 0x16, 0x78, 0x9A, 0xBC, 0x00, 0xAA };
             var listener = new P6();
             var received = new ConcurrentQueue<ItemMainPacket>();
             listener.ReceiveData += (s, p) => received.Enqueue(p);
 
-            listener.Feed(new byte[] { 0x01, 0x02 });
+            listener.Feed(frames.Take(2).ToArray());
             Assert.Equal(2, listener.ByteBuff.Length);
-            listener.Feed(frame.Skip(2).ToArray());
-            TestHelpers.WaitUntil(() => received.Count == 1);
+            listener.Feed(frames.Skip(2).ToArray());
+            TestHelpers.WaitUntil(() => received.Count == 2);
 
-            received.TryPeek(out var packet);
-            Assert.Equal(("BC", "9A", "12345", "67", "1320", "1320"), (packet.Line, packet.Receiver, packet.Number, packet.Code, packet.Section, packet.Zone));
+            Assert.All(received, p => Assert.Equal(("BC", "9A", "67", "1320", "1320"), (p.Line, p.Receiver, p.Code, p.Section, p.Zone)));
+            Assert.Equal(new[] { "12345", "54321" }, received.Select(p => p.Number).OrderBy(n => n));
             Assert.Empty(listener.ByteBuff);
         }
 

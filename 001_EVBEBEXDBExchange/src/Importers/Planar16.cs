@@ -23,7 +23,7 @@ namespace EVBEBEX.DBExchange.Importers
 
         public ImportResult ImportAll()
         {
-            var start = DateTime.Now.TimeOfDay;
+            var start = DateTime.Now;
             try
             {
                 var tTables = GetTables();
@@ -39,7 +39,7 @@ namespace EVBEBEX.DBExchange.Importers
                 if (objects.Count == 0 || sectors.Count == 0 || zones.Count == 0)
                 {
                     _ = Task.Factory.StartNew(() => { OnErrorImport?.Invoke(this, new ErrorArgs($"Записи таблиц не получены", "")); });
-                    return new ImportResult { Success = false, Time = DateTime.Now.TimeOfDay - start, ErrorText = "Ошибка импорта данных." };
+                    return new ImportResult { Success = false, Time = DateTime.Now - start, ErrorText = "Ошибка импорта данных." };
                 }
 
                 // Time is not set on success, so it keeps its default. Keys are always returned as
@@ -61,7 +61,7 @@ namespace EVBEBEX.DBExchange.Importers
             {
                 _ = Task.Factory.StartNew(() => { OnErrorImport?.Invoke(this, new ErrorArgs(ex.Message, ex.StackTrace)); });
 
-                return new ImportResult { Success = false, Time = DateTime.Now.TimeOfDay - start, ErrorText = "Ошибка импорта данных." };
+                return new ImportResult { Success = false, Time = DateTime.Now - start, ErrorText = "Ошибка импорта данных." };
             }
         }
 
@@ -71,7 +71,7 @@ namespace EVBEBEX.DBExchange.Importers
         ///<param name="number">Номер объекта</param>
         public ImportResult ImportSingle(string number)
         {
-            var start = DateTime.Now.TimeOfDay;
+            var start = DateTime.Now;
             try
             {
                 var tPBuf = GetTables();
@@ -83,7 +83,7 @@ namespace EVBEBEX.DBExchange.Importers
                 if (odj.Count != 1)
                 {
                     _ = Task.Factory.StartNew(() => { OnErrorImport?.Invoke(this, new ErrorArgs($"Записи таблиц не получены", "")); });
-                    return new ImportResult() { Success = false, Time = DateTime.Now.TimeOfDay - start, ErrorText = "Ошибка импорта данных." };
+                    return new ImportResult() { Success = false, Time = DateTime.Now - start, ErrorText = "Ошибка импорта данных." };
                 }
 
                 var secs = AvailableSectors(tPBuf, odj);
@@ -98,7 +98,7 @@ namespace EVBEBEX.DBExchange.Importers
                 if (odj.Count == 0 || secs.Count == 0)
                 {
                     _ = Task.Factory.StartNew(() => { OnErrorImport?.Invoke(this, new ErrorArgs($"Записи таблиц не получены", "")); });
-                    return new ImportResult() { Success = false, Time = DateTime.Now.TimeOfDay - start, ErrorText = "Ошибка импорта данных." };
+                    return new ImportResult() { Success = false, Time = DateTime.Now - start, ErrorText = "Ошибка импорта данных." };
                 }
 
                 return new ImportResult
@@ -118,7 +118,7 @@ namespace EVBEBEX.DBExchange.Importers
             {
                 _ = Task.Factory.StartNew(() => { OnErrorImport?.Invoke(this, new ErrorArgs(ex.Message, ex.StackTrace)); });
 
-                return new ImportResult { Success = false, Time = DateTime.Now.TimeOfDay - start, ErrorText = "Ошибка импорта данных." };
+                return new ImportResult { Success = false, Time = DateTime.Now - start, ErrorText = "Ошибка импорта данных." };
             }
         }
 

@@ -16,7 +16,7 @@ namespace Crc16Algorithms
 
             for (int i = 0; i < ((Array)buffer).Length; i++)
             {
-                CompCRC = CRCTABLE[(CRC >> 8 ^ ((byte[])buffer)[i]++) & (1 + 2 * 127)];
+                CompCRC = CRCTABLE[(CRC >> 8 ^ ((byte[])buffer)[i]) & (1 + 2 * 127)];
                 CRC <<= 8 * 1;
                 CRC ^= CompCRC;
             }

@@ -178,7 +178,7 @@ namespace EasySocketNet
                             // mSocket may be nulled by a callback on another thread between these
                             // calls, hence the null-conditional calls.
                             mSocket?.Shutdown(SocketShutdown.Both);
-                            mSocket?.BeginDisconnect(false, new AsyncCallback(OnDisconnected), null);
+                            mSocket?.BeginDisconnect(false, new AsyncCallback(OnDisconnected), mSocket);
                         }
                     }
                 }
@@ -277,7 +277,7 @@ namespace EasySocketNet
                     mStatus = ClientStatusType.Connected;
                     OnChanged();
                     // 連線成功後，就要進行監聽接收了
-                    mSocket.BeginReceive(mTempBuffer, 0, mTempBuffer.Length, SocketFlags.None, new AsyncCallback(OnReceiveFinish), null);
+                    mSocket.BeginReceive(mTempBuffer, 0, mTempBuffer.Length, SocketFlags.None, new AsyncCallback(OnReceiveFinish), mSocket);
                 }
             }
             catch (Exception ex)
@@ -301,6 +301,10 @@ namespace EasySocketNet
             int size;
             try
             {
+                // A receive pending on a socket that a later Connect has replaced leaves the new
+                // connection alone.
+                if (mSocket != null && e.AsyncState != mSocket)
+                    return;
                 if (mSocket != null)
                 {
                     if (mSocket.Connected)
@@ -332,7 +336,7 @@ namespace EasySocketNet
                         return;
                     }
                     // 再次等待下一個時間到來。
-                    mSocket.BeginReceive(mTempBuffer, 0, mTempBuffer.Length, SocketFlags.None, new AsyncCallback(OnReceiveFinish), null);
+                    mSocket.BeginReceive(mTempBuffer, 0, mTempBuffer.Length, SocketFlags.None, new AsyncCallback(OnReceiveFinish), mSocket);
                 }
                 else
                 {
@@ -374,9 +378,12 @@ namespace EasySocketNet
         }
         private void OnDisconnected(IAsyncResult e)
         {
+            // The disconnect ends on the socket that began it; a socket that a later Connect made
+            // meanwhile is not released.
+            var socket = (Socket)e.AsyncState;
             try
             {
-                mSocket?.EndDisconnect(e);
+                socket?.EndDisconnect(e);
             }
             catch (Exception ex)
             {
@@ -386,7 +393,8 @@ namespace EasySocketNet
             }
             finally
             {
-                ReleaseConnection();
+                if (socket == mSocket)
+                    ReleaseConnection();
             }
         }
         #endregion

@@ -211,11 +211,10 @@ namespace EasySocketNet
                 // A backlog of int.MaxValue asks for the largest queue of pending connections the
                 // system will allow.
                 this.mSocket.Listen(int.MaxValue);
-                this.mSocket.BeginAccept(new AsyncCallback(HandleAccept), null);
-
-                // The status becomes Listening only after BeginAccept is queued, but HandleAccept
-                // checks this status, so an accept that completes within this gap is dropped.
+                // The status becomes Listening before BeginAccept is queued, because HandleAccept
+                // checks this status and would drop an accept that completes at once.
                 this.mStatus = ServerStatusType.Listening;
+                this.mSocket.BeginAccept(new AsyncCallback(HandleAccept), null);
             }
             catch (Exception)
             {

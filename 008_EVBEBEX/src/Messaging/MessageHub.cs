@@ -58,26 +58,28 @@ namespace Messaging {
 
         public void DispatchPendingSend() {
             try {
-                if (Messages.Count() > 0) {
-                    var message = Messages[0];
-                    lock (Messages) {
+                // The head is read, removed and the rest searched under one lock, so another
+                // thread cannot change the queue in between.
+                lock (Messages) {
+                    if (Messages.Count() > 0) {
+                        var message = Messages[0];
                         Messages.RemoveAt(0);
-                    }
 
-                    // A Send status is raised only when no other queued entry has the same
-                    // LbnqFKeTHN() value, so entries sharing a value report once, after the last
-                    // of them leaves the queue. Entries whose value is -1 raise no event.
-                    if (message.LbnqFKeTHN() != -1 && Messages.Find(e => e.LbnqFKeTHN() == message.LbnqFKeTHN()) == null) {
-                        Task.Factory.StartNew(() => {
-                            // The delegate is copied into a local first, so a handler removed
-                            // concurrently cannot leave a null between the check and the call.
-                            var handler = sendStatusHandlers;
-                            if (handler != null) {
-                                handler(this, new SendStatusArg(MessageSendStatus.Send, message.LbnqFKeTHN()));
-                            }
-                        });
-                    }
+                        // A Send status is raised only when no other queued entry has the same
+                        // LbnqFKeTHN() value, so entries sharing a value report once, after the
+                        // last of them leaves the queue. Entries whose value is -1 raise no event.
+                        if (message.LbnqFKeTHN() != -1 && Messages.Find(e => e.LbnqFKeTHN() == message.LbnqFKeTHN()) == null) {
+                            Task.Factory.StartNew(() => {
+                                // The delegate is copied into a local first, so a handler removed
+                                // concurrently cannot leave a null between the check and the call.
+                                var handler = sendStatusHandlers;
+                                if (handler != null) {
+                                    handler(this, new SendStatusArg(MessageSendStatus.Send, message.LbnqFKeTHN()));
+                                }
+                            });
+                        }
 
+                    }
                 }
             } finally {
                 // Revision is reset to 0 after every dispatch attempt, including when the queue
@@ -88,30 +90,30 @@ namespace Messaging {
 
         public void FailPendingSend() {
             try {
-                if (Messages.Count() > 0) {
-                    var message = Messages[0];
-                    if (message.LbnqFKeTHN() != -1) {
-                        lock (Messages) {
+                // The head is read and its group removed under one lock, as in
+                // DispatchPendingSend.
+                lock (Messages) {
+                    if (Messages.Count() > 0) {
+                        var message = Messages[0];
+                        if (message.LbnqFKeTHN() != -1) {
                             // On failure every entry sharing the head's LbnqFKeTHN() value is
                             // dropped together, so the rest of that group is never sent, and a
                             // single Error status is raised.
                             Messages.RemoveAll(e => e.LbnqFKeTHN() == message.LbnqFKeTHN());
-                        }
 
-                        Task.Factory.StartNew(() => {
-                            var handler = sendStatusHandlers;
-                            if (handler != null) {
-                                handler(this, new SendStatusArg(MessageSendStatus.Error, message.LbnqFKeTHN()));
-                            }
-                        });
+                            Task.Factory.StartNew(() => {
+                                var handler = sendStatusHandlers;
+                                if (handler != null) {
+                                    handler(this, new SendStatusArg(MessageSendStatus.Error, message.LbnqFKeTHN()));
+                                }
+                            });
 
-                    } else {
-                        // An entry with -1 is removed alone and reports nothing.
-                        lock (Messages) {
+                        } else {
+                            // An entry with -1 is removed alone and reports nothing.
                             Messages.RemoveAt(0);
                         }
-                    }
 
+                    }
                 }
             } finally {
                 // Revision is reset to 0 here as well, for the same cases as in

@@ -59,9 +59,9 @@ namespace PacketParsing
                     // record, others just move the cursor.
                     if (nFFpos >= 0 && (nFFpos - lastFFpos + 1) == 12)
                     {
-                        // For the first frame the slice starts at 0 rather than lastFFpos; later
-                        // slices start at the previous 0xAA. Twelve bytes give 24 hex characters.
-                        string stra = EVBEBEX.Protocols.HelpersMain.BytesToHex(((byte[])e).Skip(lastFFpos + 1 == 0 ? 0 : lastFFpos).Take(12).ToArray());
+                        // Each slice starts at the previous 0xAA; the first frame has none, so a
+                        // blank byte stands in for it. Twelve bytes give 24 hex characters.
+                        string stra = EVBEBEX.Protocols.HelpersMain.BytesToHex(new byte[1].Concat((byte[])e).Skip(lastFFpos + 1).Take(12).ToArray());
                         ItemRecord modelcrgrtemp1 = new ItemRecord();
                         // Offsets count hex characters, so Substring(8, 5) takes the digits from
                         // byte 4 up to the high digit of byte 6.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SqlTableAssistant
 {
@@ -8,11 +9,12 @@ namespace SqlTableAssistant
         const string FORMAT_DATABASE = "yyyy-MM-dd HH:mm:ss.fff";
 
         /// <summary>
-        /// No offset is written, so the value's Kind is lost.
+        /// No offset is written, so the value's Kind is lost. The invariant culture keeps the
+        /// Gregorian year and the separators whatever the current culture is.
         /// </summary>
         public static string ToStringDatabase(this DateTime dateTime)
         {
-            return dateTime.ToString(FORMAT_DATABASE);
+            return dateTime.ToString(FORMAT_DATABASE, CultureInfo.InvariantCulture);
         }
     }
 }

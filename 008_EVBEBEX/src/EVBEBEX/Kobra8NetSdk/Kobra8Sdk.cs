@@ -390,10 +390,9 @@ namespace EVBEBEX.Kobra8NetSdk
                     return false;
                 return p.GetStatus();
             }
-            // Reached only when the request failed or the reply did not parse, so a server or
-            // network failure reports the site as in the state that GetStatus() signals with true.
-            // A matching site with no rows returns false instead.
-            return true;
+            // Reached only when the request failed or the reply did not parse; nothing was read,
+            // so the site is reported as false, as when no row matches.
+            return false;
         }
         /// <summary>
         /// Get all zones

@@ -270,7 +270,7 @@ namespace CYSANIX.Sockets.Tcp
                         Socket = client_socet;
 
                         //Выполняем соединение с сервером
-                        Socket.BeginConnect(endpoint, ConnectCallback, null);
+                        Socket.BeginConnect(endpoint, ConnectCallback, client_socet);
                     }
                     catch (SocketException e) { RaiseClientError(ClientErrorType.InitSocketError, e.Message); }
                     catch (Exception e) { RaiseClientError(ClientErrorType.ConnectSocketError, e.Message); }
@@ -389,9 +389,9 @@ namespace CYSANIX.Sockets.Tcp
         {
             try
             {
-                // Disconnect may run before this callback and set Socket to null; in that case the
-                // callback does nothing.
-                if (Socket != null)
+                // Disconnect may run before this callback and set Socket to null, or a later Connect
+                // may replace it; in both cases the callback does nothing.
+                if (Socket != null && ar.AsyncState == Socket)
                 {
                     // EndConnect throws if the connection failed, for example when it is refused
                     // or times out. That path reports ConnectSocketError and disposes the socket.

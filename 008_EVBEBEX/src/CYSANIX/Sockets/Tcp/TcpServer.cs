@@ -212,9 +212,11 @@ namespace CYSANIX.Sockets.Tcp
 
         public void SendToAll(byte[] data)
         {
-            // The snapshot is taken without locking ClientSocketList, so a client added or removed
-            // during the copy may be missed or still included.
-            ClientSession[] Clients = ClientSocketList.ToArray();
+            // The snapshot is taken under the list's lock, so clients that connect or disconnect
+            // meanwhile cannot break the copy.
+            ClientSession[] Clients;
+            lock (ClientSocketList)
+                Clients = ClientSocketList.ToArray();
             for (int i = 0; i < Clients.Length; i++)
             {
                 var c = Clients[i];
@@ -518,29 +520,31 @@ namespace CYSANIX.Sockets.Tcp
         {
             if (e != null)
             {
+                Socket socket;
                 lock (ClientSocketList)
                 {
                     ClientSocketList.Remove(e);
+                    // Clearing the socket under the lock marks the session closed, so pending
+                    // receive and send callbacks see null and take the remove path instead of
+                    // using a disposed socket, and only one caller goes on to close it.
+                    socket = e.Socket;
+                    e.Socket = null;
                 }
-                if (e.Socket != null)
+                if (socket != null)
                 {
                     try
                     {
                         // Shutdown is attempted only on a connected socket; a failure is reported
                         // but the socket is still closed below.
-                        if (e.Socket.Connected)
-                            e.Socket.Shutdown(SocketShutdown.Both);
+                        if (socket.Connected)
+                            socket.Shutdown(SocketShutdown.Both);
                     }
                     catch(Exception ex) 
                     {
                         ErrorRun(ServerErrorType.CloseConnection, ex.Message);
                     }
-                    e.Socket?.Close();
-                    e.Socket?.Dispose();
-                    // Clearing the socket marks the session closed, so pending receive and send
-                    // callbacks see null and take the remove path instead of using a disposed
-                    // socket.
-                    e.Socket = null;
+                    socket.Close();
+                    socket.Dispose();
                     ClientDisconnectRun(e);
                 }
             }

@@ -344,17 +344,18 @@ namespace CYSANIX.Sockets.Udp
         public void Disconnect()
         {
             // Disconnect can run from several threads: the user, the send tasks and the receive
-            // callback. Each step re-reads the socket field.
-            if (GetSocket() != null)
+            // callback. The socket field is read once, so another thread clearing it meanwhile
+            // does not matter.
+            var socket = GetSocket();
+            if (socket != null)
             {
-                var socket = GetSocket();
                 lock (socket)
                 {
                     try
                     {
                         // Shutdown failures, for example on a socket that never connected, are
                         // reported but do not stop the close and dispose that follow.
-                        GetSocket().Shutdown(SocketShutdown.Both);
+                        socket.Shutdown(SocketShutdown.Both);
                     }
                     catch (Exception ex)
                     {
@@ -364,11 +365,8 @@ namespace CYSANIX.Sockets.Udp
 
                 // The receive callback that the close completes may clear the field meanwhile, so
                 // the socket taken above is the one closed.
-                if (GetSocket() != null)
-                {
-                    socket.Close();
-                    socket.Dispose();
-                }
+                socket.Close();
+                socket.Dispose();
 
                 SetSocket(null);
             }

@@ -32,8 +32,8 @@ namespace EVBEBEX.DBExchange.Exporters
         /// </summary>
         public ExportResult ExportAll(List<DataExCollectionItem> ListDataEx)
         {
-            // Elapsed time is the difference between two times of day.
-            TimeSpan startTime = DateTime.Now.TimeOfDay;
+            // Elapsed time is the difference between two full timestamps.
+            DateTime startTime = DateTime.Now;
 
             try
             {
@@ -164,7 +164,7 @@ namespace EVBEBEX.DBExchange.Exporters
                 using (var writer = new XmlTextWriter(_file, Encoding.GetEncoding(GlobalResource.windows_1251)))
                     doc.Save(writer);
 
-                return new ExportResult() { Success = true, Time = DateTime.Now.TimeOfDay - startTime };
+                return new ExportResult() { Success = true, Time = DateTime.Now - startTime };
             }
             catch (Exception ex)
             {
@@ -175,7 +175,7 @@ namespace EVBEBEX.DBExchange.Exporters
 
                 // ErrorText is the same resource text for every failure. The event carries the
                 // actual cause.
-                return new ExportResult() { Success = false, Time = DateTime.Now.TimeOfDay - startTime, ErrorText = GlobalResource.Doesnotspecifiedsourcedata };
+                return new ExportResult() { Success = false, Time = DateTime.Now - startTime, ErrorText = GlobalResource.Doesnotspecifiedsourcedata };
             }
         }
 

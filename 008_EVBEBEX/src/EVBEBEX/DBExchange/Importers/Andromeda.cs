@@ -49,8 +49,8 @@ namespace EVBEBEX.DBExchange.Importers
 
         public ImportResult ImportAll()
         {
-            // Elapsed time is taken as the difference of two times of day.
-            System.TimeSpan start = DateTime.Now.TimeOfDay;
+            // Elapsed time is taken as the difference of two full timestamps.
+            System.DateTime start = DateTime.Now;
             List<SecurityObject> objects = this.LoadObjects();
             List<ExObject> objectsEx = DataExport.DataExporter.ConvertObjects(objects);
             List<ExSection> sections = this.LoadSections(objects);
@@ -74,7 +74,7 @@ namespace EVBEBEX.DBExchange.Importers
                     ListKey = new List<ExKey>(),
                     ListUser = users
                 };
-                TimeSpan stop = DateTime.Now.TimeOfDay;
+                DateTime stop = DateTime.Now;
                 result.Time = stop - start;
                 return result;
             }
@@ -84,7 +84,7 @@ namespace EVBEBEX.DBExchange.Importers
                 var result = new ImportResult();
                 result.Success = false;
                 result.ErrorText = "Ошибка импорта";
-                TimeSpan stop = DateTime.Now.TimeOfDay;
+                DateTime stop = DateTime.Now;
                 result.Time = stop - start;
                 return result;
             }
@@ -92,7 +92,7 @@ namespace EVBEBEX.DBExchange.Importers
 
         public ImportResult ImportSingle(string number)
         {
-            System.TimeSpan start = DateTime.Now.TimeOfDay;
+            System.DateTime start = DateTime.Now;
             ExObject objectEx;
             SecurityObject objects = this.LoadObject(number);
             List<ExSection> sections;
@@ -127,7 +127,7 @@ namespace EVBEBEX.DBExchange.Importers
                     ListKey = new List<ExKey>(),
                     ListUser = users
                 };
-                TimeSpan stop = DateTime.Now.TimeOfDay;
+                DateTime stop = DateTime.Now;
                 result.Time = stop - start;
                 return result;
             }
@@ -137,7 +137,7 @@ namespace EVBEBEX.DBExchange.Importers
                 var result = new ImportResult();
                 result.Success = false;
                 result.ErrorText = "Ошибка импорта";
-                TimeSpan stop = DateTime.Now.TimeOfDay;
+                DateTime stop = DateTime.Now;
                 result.Time = stop - start;
                 return result;
             }

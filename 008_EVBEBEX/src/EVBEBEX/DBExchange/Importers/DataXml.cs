@@ -21,7 +21,7 @@ namespace EVBEBEX.DBExchange.Importers
         /// times. A missing or unreadable file raises its error event once per pass.
         /// </summary>
         public ImportResult ImportAll() {
-            var time = DateTime.Now.TimeOfDay;
+            var time = DateTime.Now;
 
             var ListObject = ReadObjects();
 
@@ -32,11 +32,11 @@ namespace EVBEBEX.DBExchange.Importers
             var ListUser = ReadUsers();
             // Only objects, zones and subscribers are checked for null here. A null section list
             // is passed on in Data as it is.
-            if (ListObject == null || ListZone == null || ListUser == null) return new ImportResult { Success = false, Time = DateTime.Now.TimeOfDay - time, ErrorText = "Ошибка при подключении к файловой выгрузке данных - Объекты" };
+            if (ListObject == null || ListZone == null || ListUser == null) return new ImportResult { Success = false, Time = DateTime.Now - time, ErrorText = "Ошибка при подключении к файловой выгрузке данных - Объекты" };
 
             // Keys are not part of this export, so an empty list is supplied to give consumers a
             // non-null collection.
-            return new ImportResult { Time = (DateTime.Now.TimeOfDay - time), Success = true, Data = new DataExCollection { ListObject = ListObject, ListSection = ListSection, ListZone = ListZone, ListKey = new List<ExKey>(), ListUser = ListUser } };
+            return new ImportResult { Time = (DateTime.Now - time), Success = true, Data = new DataExCollection { ListObject = ListObject, ListSection = ListSection, ListZone = ListZone, ListKey = new List<ExKey>(), ListUser = ListUser } };
         }
         /// <summary>
         /// The file is only ever read as a whole, so a single object cannot be fetched by number.
@@ -79,10 +79,10 @@ namespace EVBEBEX.DBExchange.Importers
                 // fetched.
                 doc.XmlResolver = null;
                 byte[] bytes = File.ReadAllBytes(filepath);
-                bytes = Encoding.Convert(Encoding.GetEncoding("windows-1251"), Encoding.Default, bytes);
+                bytes = Encoding.Convert(Encoding.GetEncoding("windows-1251"), Encoding.UTF8, bytes);
                 // XML forbids U+0000, so stray NUL bytes in the export would make LoadXml throw.
                 // Each one is replaced with a space instead.
-                var xml = Encoding.Default.GetString(bytes).Replace('\0', char.Parse(" "));
+                var xml = Encoding.UTF8.GetString(bytes).Replace('\0', char.Parse(" "));
                 doc.LoadXml(xml);
                 return doc;
             } catch (Exception ex) {

@@ -141,10 +141,9 @@ namespace EVBEBEX.DBExchange.Importers
 
                 importResult.Success = false;
                 importResult.ErrorText = NameTables.Table.Global.Localization.НетДанныхДляЗагрузки;
-                // Durations are taken from the time of day, so a run that crosses midnight yields
-                // a negative span. For example, a start at 23:59:50 and an end at 00:00:05 give
-                // -23:59:45.
-                importResult.Time = DateTime.Now.TimeOfDay - StartTime.TimeOfDay;
+                // Durations are taken from full timestamps, so a run that crosses midnight still
+                // gets its real span.
+                importResult.Time = DateTime.Now - StartTime;
 
                 return importResult;
             }
@@ -159,7 +158,7 @@ namespace EVBEBEX.DBExchange.Importers
                 ListKey = new List<ExKey>(),
                 ListUser = lisUser
             };
-            importResult.Time = endTime.TimeOfDay - StartTime.TimeOfDay;
+            importResult.Time = endTime - StartTime;
 
             return importResult;
         }
@@ -189,7 +188,7 @@ namespace EVBEBEX.DBExchange.Importers
 
                 importResult.Success = false;
                 importResult.ErrorText = NameTables.Table.Global.Localization.НетДанныхДляЗагрузки;
-                importResult.Time = DateTime.Now.TimeOfDay - StartTime.TimeOfDay;
+                importResult.Time = DateTime.Now - StartTime;
 
                 return importResult;
             }
@@ -204,7 +203,7 @@ namespace EVBEBEX.DBExchange.Importers
                 ListKey = new List<ExKey>(),
                 ListUser = lisUser
             };
-            importResult.Time = endTime.TimeOfDay - StartTime.TimeOfDay;
+            importResult.Time = endTime - StartTime;
 
             return importResult;
         }

@@ -12,7 +12,7 @@ namespace EVBEBEX.DBExchange.Importers
         /// <inheritdoc cref="IDataImporter.ImportSingle(string)"/>
         public ImportResult ImportSingle(string number)
         {
-            TimeSpan start = DateTime.Now.TimeOfDay;
+            DateTime start = DateTime.Now;
 
             try
             {
@@ -28,7 +28,7 @@ namespace EVBEBEX.DBExchange.Importers
 
                     return new ImportResult()
                     {
-                        Time = DateTime.Now.TimeOfDay - start,
+                        Time = DateTime.Now - start,
                         Success = false,
                         ErrorText = "Error.Service.NotFound"
                     };
@@ -36,7 +36,7 @@ namespace EVBEBEX.DBExchange.Importers
 
                 return new ImportResult()
                 {
-                    Time = DateTime.Now.TimeOfDay - start,
+                    Time = DateTime.Now - start,
                     Success = true,
                     Data = new DataExCollection()
                     {
@@ -54,7 +54,7 @@ namespace EVBEBEX.DBExchange.Importers
 
                 return new ImportResult()
                 {
-                    Time = DateTime.Now.TimeOfDay - start,
+                    Time = DateTime.Now - start,
                     Success = false,
                     ErrorText = "Error.Service.NotFound"
                 };

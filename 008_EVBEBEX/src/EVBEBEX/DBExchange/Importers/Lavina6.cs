@@ -544,9 +544,9 @@ namespace EVBEBEX.DBExchange.Importers
         /// <inheritdoc cref="IDataImporter.ImportAll"/>
         public ImportResult ImportAll()
         {
-            // The start is taken as a time of day, so the elapsed Time reported on failure is the
-            // difference of two times of day rather than of two full timestamps.
-            TimeSpan start = DateTime.Now.TimeOfDay;
+            // The start is taken as a full timestamp, so the elapsed Time stays right past
+            // midnight.
+            DateTime start = DateTime.Now;
 
             try
             {
@@ -566,7 +566,7 @@ namespace EVBEBEX.DBExchange.Importers
 
                     return new ImportResult()
                     {
-                        Time = DateTime.Now.TimeOfDay - start,
+                        Time = DateTime.Now - start,
                         Success = false,
                         ErrorText = "Error.Service.NotFound"
                     };
@@ -594,7 +594,7 @@ namespace EVBEBEX.DBExchange.Importers
                 // the same way as a failed list.
                 return new ImportResult()
                 {
-                    Time = DateTime.Now.TimeOfDay - start,
+                    Time = DateTime.Now - start,
                     Success = false,
                     ErrorText = "Error.Service.NotFound"
                 };

@@ -18,7 +18,7 @@ namespace EVBEBEX.DBExchange.Importers
         /// </summary>
         public ImportResult ImportSingle(string number)
         {
-            var timeStart = DateTime.Now.TimeOfDay;
+            var timeStart = DateTime.Now;
             ExObject objects = null;
             List<ExSection> sections = null;
             List<ExZone> zones = null;
@@ -36,14 +36,14 @@ namespace EVBEBEX.DBExchange.Importers
                 _ = Task.Factory.StartNew(() => OnErrorImport?.Invoke(this, new ErrorArgs(_ERROR_DB_CONNECT_CLOSE.Message, "")));
                 return new ImportResult()
                 {
-                    Time = DateTime.Now.TimeOfDay - timeStart,
+                    Time = DateTime.Now - timeStart,
                     Success = false,
                     ErrorText = _ERROR_DB_CONNECT_CLOSE.Message
                 };
             }
             return new ImportResult()
             {
-                Time = DateTime.Now.TimeOfDay - timeStart,
+                Time = DateTime.Now - timeStart,
                 Success = true,
                 Data = new DataExCollection
                 {

@@ -87,7 +87,7 @@ namespace EVBEBEX.DBExchange.Importers
                 {
                     if (connect.State == ConnectionState.Open)
                     {
-                        using (var command = new MySqlCommand("select o.idObjects AS idObject, o.idCompanyStructure ContractNumber, o.CompanyName AS ObjectName, country.Caption AS CountryName, region.Caption AS RegionName, o.City AS City2, o.Index AS Index2, o.Street AS Street2, o.Building AS Building2, o.Flat AS Flat2 FROM objects AS o LEFT OUTER JOIN country ON o.idCounrtry = country.idCountry LEFT OUTER JOIN region ON o.idRegion = region.idRegion WHERE idObject = @necessary;", connect))
+                        using (var command = new MySqlCommand("select o.idObjects AS idObject, o.idCompanyStructure ContractNumber, o.CompanyName AS ObjectName, country.Caption AS CountryName, region.Caption AS RegionName, o.City AS City2, o.Index AS Index2, o.Street AS Street2, o.Building AS Building2, o.Flat AS Flat2 FROM objects AS o LEFT OUTER JOIN country ON o.idCounrtry = country.idCountry LEFT OUTER JOIN region ON o.idRegion = region.idRegion WHERE o.idObjects = @necessary;", connect))
                         {
                             // The site number is sent as a query parameter, not pasted into the
                             // SQL text.

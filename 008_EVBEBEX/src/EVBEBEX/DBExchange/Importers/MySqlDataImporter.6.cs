@@ -85,7 +85,7 @@ namespace EVBEBEX.DBExchange.Importers
                 {
                     if (connect.State == ConnectionState.Open)
                     {
-                        using (var command = new MySqlCommand("SELECT RoomsZone.idRoomsZone AS idSection, RoomsZone.Zone AS Number, rooms.Caption AS Name, objects.idObjects AS idObject, objects.idCompanyStructure AS ContractNumber FROM rooms INNER JOIN RoomsZone ON rooms.idRooms = RoomsZone.idRooms INNER JOIN objects ON rooms.idObjects = objects.idObjects WHERE idObject = @necessary;", connect))
+                        using (var command = new MySqlCommand("SELECT RoomsZone.idRoomsZone AS idSection, RoomsZone.Zone AS Number, rooms.Caption AS Name, objects.idObjects AS idObject, objects.idCompanyStructure AS ContractNumber FROM rooms INNER JOIN RoomsZone ON rooms.idRooms = RoomsZone.idRooms INNER JOIN objects ON rooms.idObjects = objects.idObjects WHERE objects.idObjects = @necessary;", connect))
                         {
                             // The number is sent as a string parameter, and MySQL converts it when
                             // comparing with the id column.

@@ -26,7 +26,7 @@ namespace EVBEBEX.DBExchange.Importers
                     {
                         // SectionNumber is the RoomsZone row id, so it matches the Id of sections,
                         // not their Number.
-                        using (var command = new MySqlCommand("SELECT inputs.idInputs AS idZone, inputs.Zone AS Number, cards.Caption AS Name, RoomsZone.idRooms, idRoomsZone AS SectionNumber, Rooms.Caption AS SectionName, objects.idCompanyStructure AS ContractNumber, objects.idObjects AS idObject FROM inputs INNER JOIN RoomsZone ON inputs.RoomsZone = RoomsZone.idRoomsZone INNER JOIN Rooms ON Rooms.idRooms = RoomsZone.idRooms INNER JOIN objects ON Rooms.idObjects = objects.idObjects INNER JOIN control ON RoomsZone.idRoomsZone = control.idRoomsZone INNER JOIN channels ON control.idChannel = channels.idChannels INNER JOIN cards ON channels.idCards = cards.idCards;", connect))
+                        using (var command = new MySqlCommand("SELECT inputs.idInputs AS idZone, inputs.Zone AS Number, cards.Caption AS Name, RoomsZone.idRooms, RoomsZone.idRoomsZone AS SectionNumber, Rooms.Caption AS SectionName, objects.idCompanyStructure AS ContractNumber, objects.idObjects AS idObject FROM inputs INNER JOIN RoomsZone ON inputs.RoomsZone = RoomsZone.idRoomsZone INNER JOIN Rooms ON Rooms.idRooms = RoomsZone.idRooms INNER JOIN objects ON Rooms.idObjects = objects.idObjects INNER JOIN control ON RoomsZone.idRoomsZone = control.idRoomsZone INNER JOIN channels ON control.idChannel = channels.idChannels INNER JOIN cards ON channels.idCards = cards.idCards;", connect))
                         {
                             using (var reader = command.ExecuteReader())
                             {
@@ -87,7 +87,7 @@ namespace EVBEBEX.DBExchange.Importers
                 {
                     if (connect.State == ConnectionState.Open)
                     {
-                        using (var command = new MySqlCommand("SELECT inputs.idInputs AS idZone, inputs.Zone AS Number, cards.Caption AS Name, RoomsZone.idRooms, idRoomsZone AS SectionNumber, Rooms.Caption AS SectionName, objects.idCompanyStructure AS ContractNumber, objects.idObjects AS idObject FROM inputs INNER JOIN RoomsZone ON inputs.RoomsZone = RoomsZone.idRoomsZone INNER JOIN Rooms ON Rooms.idRooms = RoomsZone.idRooms INNER JOIN objects ON Rooms.idObjects = objects.idObjects INNER JOIN control ON RoomsZone.idRoomsZone = control.idRoomsZone INNER JOIN channels ON control.idChannel = channels.idChannels INNER JOIN cards ON channels.idCards = cards.idCards WHERE idObject = @necessary;", connect))
+                        using (var command = new MySqlCommand("SELECT inputs.idInputs AS idZone, inputs.Zone AS Number, cards.Caption AS Name, RoomsZone.idRooms, RoomsZone.idRoomsZone AS SectionNumber, Rooms.Caption AS SectionName, objects.idCompanyStructure AS ContractNumber, objects.idObjects AS idObject FROM inputs INNER JOIN RoomsZone ON inputs.RoomsZone = RoomsZone.idRoomsZone INNER JOIN Rooms ON Rooms.idRooms = RoomsZone.idRooms INNER JOIN objects ON Rooms.idObjects = objects.idObjects INNER JOIN control ON RoomsZone.idRoomsZone = control.idRoomsZone INNER JOIN channels ON control.idChannel = channels.idChannels INNER JOIN cards ON channels.idCards = cards.idCards WHERE objects.idObjects = @necessary;", connect))
                         {
                             // The site number filters on idObject, the alias of objects.idObjects.
                             command.Parameters.AddWithValue("necessary", number);

@@ -17,7 +17,7 @@ namespace EVBEBEX.DBExchange.Importers
         /// </summary>
         public ImportResult ImportAll()
         {
-            var timeStart = DateTime.Now.TimeOfDay;
+            var timeStart = DateTime.Now;
             List<ExObject> objects = null;
             List<ExSection> sections = null;
             List<ExZone> zones = null;
@@ -38,7 +38,7 @@ namespace EVBEBEX.DBExchange.Importers
                     _ = Task.Factory.StartNew(() => OnErrorImport?.Invoke(this, new ErrorArgs(_ERROR_DB_CONNECT_CLOSE.Message, "")));
                     Result = new ImportResult
                     {
-                        Time = DateTime.Now.TimeOfDay - timeStart,
+                        Time = DateTime.Now - timeStart,
                         Success = false,
                         ErrorText = _ERROR_DB_CONNECT_CLOSE.Message
                     };
@@ -47,7 +47,7 @@ namespace EVBEBEX.DBExchange.Importers
                 {
                     Result = new ImportResult
                     {
-                        Time = DateTime.Now.TimeOfDay - timeStart,
+                        Time = DateTime.Now - timeStart,
                         Success = true,
                         Data = new DataExCollection
                         {
@@ -67,7 +67,7 @@ namespace EVBEBEX.DBExchange.Importers
                 _ = Task.Factory.StartNew(() => OnErrorImport?.Invoke(this, new ErrorArgs(e.Message, e.StackTrace)));
                 Result = new ImportResult()
                 {
-                    Time = DateTime.Now.TimeOfDay - timeStart,
+                    Time = DateTime.Now - timeStart,
                     Success = false,
                     ErrorText = _ERROR_DB_CONNECT_CLOSE.Message
                 };

@@ -46,9 +46,9 @@ namespace EVBEBEX.DBExchange.Importers
         /// </summary>
         public ImportResult ImportAll()
         {
-            // TimeOfDay wraps at midnight, so an import that runs past midnight gives a negative
-            // duration.
-            var startTime = DateTime.Now.TimeOfDay;
+            // The full date and time is taken, so an import that runs past midnight still gets
+            // its real duration.
+            var startTime = DateTime.Now;
 
             try
             {
@@ -99,7 +99,7 @@ namespace EVBEBEX.DBExchange.Importers
                 var result1 = new ImportResult();
 
                 //ПИШЕМ СКОЛЬКО ПРОЙШЛО ВРЕМЯ С НАЧАЛА ИМПОРТА
-                var time1 = DateTime.Now.TimeOfDay - startTime;
+                var time1 = DateTime.Now - startTime;
                 // Time is only filled on the failure paths. Results that succeed keep the default
                 // value.
                 result1.Time = time1;
@@ -118,7 +118,7 @@ namespace EVBEBEX.DBExchange.Importers
                 var result = new ImportResult();
 
                 //ПИШЕМ СКОЛЬКО ПРОЙШЛО ВРЕМЯ С НАЧАЛА ИМПОРТА
-                var time = DateTime.Now.TimeOfDay - startTime;
+                var time = DateTime.Now - startTime;
                 result.Time = time;
 
                 result.Success = false;
@@ -135,7 +135,7 @@ namespace EVBEBEX.DBExchange.Importers
         /// </summary>
         public ImportResult ImportSingle(string number)
         {
-            var startTime = DateTime.Now.TimeOfDay;
+            var startTime = DateTime.Now;
 
             try
             { //ПОЛУЧАЕМ ДАННЫЕ В ТАБЛИЦЕ ИЗ ПЛАНАР 
@@ -153,7 +153,7 @@ namespace EVBEBEX.DBExchange.Importers
                     var result = new ImportResult();
 
                     //ПИШЕМ СКОЛЬКО ПРОЙШЛО ВРЕМЯ С НАЧАЛА ИМПОРТА
-                    var time = DateTime.Now.TimeOfDay - startTime;
+                    var time = DateTime.Now - startTime;
                     result.Time = time;
 
                     result.Success = false;
@@ -187,7 +187,7 @@ namespace EVBEBEX.DBExchange.Importers
                     var result = new ImportResult();
 
                     //ПИШЕМ СКОЛЬКО ПРОЙШЛО ВРЕМЯ С НАЧАЛА ИМПОРТА
-                    var time = DateTime.Now.TimeOfDay - startTime;
+                    var time = DateTime.Now - startTime;
                     result.Time = time;
 
                     result.Success = false;
@@ -224,7 +224,7 @@ namespace EVBEBEX.DBExchange.Importers
                 var result = new ImportResult();
 
                 //ПИШЕМ СКОЛЬКО ПРОЙШЛО ВРЕМЯ С НАЧАЛА ИМПОРТА
-                var time = DateTime.Now.TimeOfDay - startTime;
+                var time = DateTime.Now - startTime;
                 result.Time = time;
 
                 result.Success = false;
@@ -762,10 +762,10 @@ namespace EVBEBEX.DBExchange.Importers
                         {
                             // The phone list fills in order: mobile, then home, then work. Parts
                             // after the third are ignored, and missing parts become empty strings.
-                            var separated = ColumnBytesReader.SeparatedTelephone(row["ADRES"].ToString());
+                            var separated = ColumnBytesReader.SeparatedTelephone((row["ADRES"] as byte[]) ?? new byte[0]);
                             var listItems = new ExUser()
                             {
-                                Id = link + (short)row["STATUSNAR"],
+                                Id = (int)row["KOD"],
                                 ObjectID = link,
                                 KeyNumber = row["STATUSNAR"].ToString(),
                                 Name = ColumnBytesReader.SeparatedName(row),

@@ -25,13 +25,12 @@ namespace EVBEBEX.DBExchange.Importers
 
         public ImportResult ImportAll()
         {
-            TimeSpan timeOfDay = DateTime.Now.TimeOfDay;
+            DateTime timeOfDay = DateTime.Now;
             try
             {
                 List<ExObject> list = LoadObjects();
                 List<ExSection> list3 = new List<ExSection>();
                 List<ExUser> users = LoadUsers();
-                MergeSections(ref list, ref list3, ref users);
                 // Any loader returning null means the database was unreachable; the whole import
                 // is reported as failed.
                 if (list == null || list3 == null || users == null)
@@ -41,14 +40,15 @@ namespace EVBEBEX.DBExchange.Importers
                     Task.Factory.StartNew(RaiseEmptyDataError);
                     return new ImportResult
                     {
-                        Time = DateTime.Now.TimeOfDay - timeOfDay,
+                        Time = DateTime.Now - timeOfDay,
                         Success = false,
                         ErrorText = "not connected"
                     };
                 }
+                MergeSections(ref list, ref list3, ref users);
                 return new ImportResult
                 {
-                    Time = DateTime.Now.TimeOfDay - timeOfDay,
+                    Time = DateTime.Now - timeOfDay,
                     Success = true,
                     Data = new DataExCollection
                     {
@@ -69,7 +69,7 @@ namespace EVBEBEX.DBExchange.Importers
                 });
                 return new ImportResult
                 {
-                    Time = DateTime.Now.TimeOfDay - timeOfDay,
+                    Time = DateTime.Now - timeOfDay,
                     Success = false,
                     ErrorText = "not connected"
                 };

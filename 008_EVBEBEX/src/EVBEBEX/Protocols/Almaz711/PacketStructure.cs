@@ -28,9 +28,9 @@ namespace EVBEBEX.Protocols.Almaz711
         public PacketStructure(String value)
         {
             RawValue = value;
-            // An even length marks the newer format, which carries an extra single hex digit after
+            // An odd length marks the newer format, which carries an extra single hex digit after
             // the header.
-            IsNewPacket = value.Length % 2 == 0;
+            IsNewPacket = value.Length % 2 != 0;
 
             Byte[] data = HelpersMain.HextToBytes(value.Substring(0, 4));
             BitArray FirstByte = new BitArray(data);

@@ -306,7 +306,9 @@ namespace EVBEBEX.Protocols.BaseClasses
         private void WatchTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Reconnecting takes priority; a tick that reconnects sends nothing from the queue.
-            if (ClientStart && !SocketClient.IsConnected && AlwaysConnected)
+            // While a connect attempt is still pending the socket is set, so no second attempt
+            // starts on top of it.
+            if (ClientStart && !SocketClient.IsConnected && SocketClient.Socket == null && AlwaysConnected)
             {
                 Connect();
                 return;
