@@ -17,6 +17,7 @@ namespace JalreNor.Tests
             public DateTime? FirstDueUtc;
             public IExecutionContext AskedContext;
             public int FailingNextCalls;
+            public double NextDueHours = 1;
 
             public Task ExecuteAsync(IExecutionContext context, CancellationToken cancellationToken)
             {
@@ -30,7 +31,7 @@ namespace JalreNor.Tests
                 if (FailingNextCalls-- > 0) throw new InvalidOperationException("not ready");
                 if (context.IsFirstLaunch)
                     return Task.FromResult<DateTime?>(FirstDueUtc = DateTime.UtcNow.AddMilliseconds(1500));
-                return Task.FromResult<DateTime?>(DateTime.UtcNow.AddHours(1));
+                return Task.FromResult<DateTime?>(DateTime.UtcNow.AddHours(NextDueHours));
             }
         }
 
@@ -81,6 +82,18 @@ namespace JalreNor.Tests
             await scheduler.StopAsync(CancellationToken.None);
 
             Assert.True((DateTime.UtcNow - started).TotalSeconds >= 30, "the retry did not wait its pause");
+        }
+
+        [Fact]
+        public async Task Scheduler_RunsAJobWhoseNextTimeHasJustPassed_AtOnce()
+        {
+            // Half a second ago, as after a run that took longer than the job's period.
+            var job = new RecordingJob { NextDueHours = -0.5 / 3600 };
+            var scheduler = Scheduler(job);
+
+            await scheduler.StartAsync(CancellationToken.None);
+            TestHelpers.WaitUntil(() => job.Runs.Count >= 2, 5000);
+            await scheduler.StopAsync(CancellationToken.None);
         }
     }
 }

@@ -170,6 +170,15 @@ namespace JalreNor.Tests
         }
 
         [Fact]
+        public void TeaCipher_DecryptsWhatItEncrypted()
+        {
+            var data = Encoding.ASCII.GetBytes("kondor payload");
+            var hidden = Cryptography2.TeaCipher.Encrypt(data, 0x1234);
+            Assert.Equal(24, hidden.Length);
+            Assert.Equal(data, Cryptography2.TeaCipher.Decrypt(hidden, 0x1234));
+        }
+
+        [Fact]
         public void Destinations_AreNormalisedFromSipAndPhone()
         {
             var formater = new DestinationFormater();

@@ -34,7 +34,7 @@ namespace Cryptography2
                 {
                     v[0] = BitConverter.ToUInt32(text, i);
                     v[1] = BitConverter.ToUInt32(text, i + 4);
-                    DecryptBlock(Rounds, v, s);
+                    EncryptBlock(Rounds, v, s);
                     m.Write(BitConverter.GetBytes(v[0]), 0, 4);
                     m.Write(BitConverter.GetBytes(v[1]), 0, 4);
                     i += 8;
@@ -83,14 +83,32 @@ namespace Cryptography2
                 m.Dispose();
             }
 
-            var result = new byte[text.Length];
-            Array.Copy(text, 0, result, 0, text.Length);
+            // The first 4 bytes hold the payload's length; the padding after it is dropped.
+            var result = new byte[BitConverter.ToInt32(text, 0)];
+            Array.Copy(text, 4, result, 0, result.Length);
             return result;
         }
 
         private static int GetPaddedLength(int length)
         {
             return (length + 7) / 8 * 8;
+        }
+
+        private static void EncryptBlock(uint n, uint[] v, uint[] s)
+        {
+            uint y = v[0];
+            uint z = v[1];
+            uint sum = 0;
+
+            for (uint p = 0; p < n; p++)
+            {
+                y += ((z << 4 ^ z >> 5) + z) ^ (sum + s[sum & 3]);
+                sum += Delta;
+                z += ((y << 4 ^ y >> 5) + y) ^ (sum + s[(sum >> 11) & 3]);
+            }
+
+            v[0] = y;
+            v[1] = z;
         }
 
         private static void DecryptBlock(uint n, uint[] v, uint[] s)

@@ -23,7 +23,9 @@ namespace DataExport
                 try
                 {
                     var exObject = ConvertSecurityObject(securityObject);
-                    result.Add(exObject);
+                    // An entry without an account number or name converts to null and is left out.
+                    if (exObject != null)
+                        result.Add(exObject);
 
                 }
                 catch

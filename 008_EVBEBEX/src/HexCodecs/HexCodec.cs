@@ -8,8 +8,8 @@ namespace HexCodecs
         public static string ComputeCrc32Hex(object e)
         {
             byte[] data = ReadHexBytes(e);
-            // Payloads longer than 100 bytes overflow this buffer and throw.
-            byte[] buffer = new byte[100];
+            // The buffer has room for the payload and up to 3 padding bytes.
+            byte[] buffer = new byte[data.Length + 3];
             for (int i = 0; i < data.Length; i++)
             {
                 buffer[i] = data[i];
@@ -18,13 +18,13 @@ namespace HexCodecs
             uint crc = uint.MaxValue;
             if (length % 4 > 0)
             {
-                for (int i = 0; i < length / 4; i++)
+                for (int i = 0; i < 4 - length % 4; i++)
                 {
                     buffer[length + i] = 0;
                 }
-                // Adding length % 4 only reaches a multiple of 4 when the remainder is 2; e.g. 6
-                // bytes become 8, but 5 becomes 6 and its last byte is skipped.
-                length += length % 4;
+                // The length is padded with zeros up to the next multiple of 4; e.g. 5 bytes
+                // become 8.
+                length += 4 - length % 4;
             }
             for (int i = 0; i < length / 4; i++)
             {

@@ -129,9 +129,9 @@ namespace EVBEBEX.Protocols
 
             lock (_sessions)
             {
-                // The wrapper is a view over the live list, so later adds and removes show through
+                // A copy is wrapped under the lock, so later adds and removes do not show through
                 // it.
-                list = _sessions.AsReadOnly();
+                list = new List<ItemSession>(_sessions).AsReadOnly();
             }
 
             return list;

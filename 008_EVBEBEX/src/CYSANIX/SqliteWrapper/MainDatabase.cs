@@ -235,13 +235,16 @@ namespace CYSANIX.SqliteWrapper
                     }
                 }
             }
-            return ColumnsPerTable[tableName];
+            // A failed prefetch caches nothing and gives null.
+            return ColumnsPerTable.TryGetValue(tableName, out var columns) ? columns : null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ExistsColumn(string tableName, string columnName)
         {
-            return Status() && PrefetchColumnsForTable(tableName).Contains(columnName);
+            // Columns that could not be read count as present, so nothing is added to the table
+            // until a later open reads them.
+            return Status() && (PrefetchColumnsForTable(tableName)?.Contains(columnName) ?? true);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -85,6 +85,10 @@ namespace EVBEBEX.AndromedaNetSdk
 			if (data == null)
 				return res;
 
+			// A success with an empty body found no site.
+			if (data.Data == null)
+				return ApiResult.ErrorResult(404, "Site not found");
+
 			// Only the resolved Id is posted, never the number passed in; if GetObject returned a
 			// result of another type, that result is returned and nothing is posted.
 			var url = $"{url_panic}?number={data.Data.Id}&interval={interval}&on_stop={on_stop.ToString().ToLower()}";
@@ -122,6 +126,9 @@ namespace EVBEBEX.AndromedaNetSdk
 
 			if (obj == null)
 				return res;
+
+			if (obj.Data == null)
+				return ApiResult.ErrorResult(404, "Site not found");
 
 			string url = $"{url_objects}/{obj.Data.Id}";
 

@@ -112,9 +112,9 @@ namespace EVBEBEX.Protocols
             IReadOnlyList<ItemSession> list;
             lock (_items)
             {
-                // The lock covers only creating the wrapper; reading it later sees live changes
-                // made by other threads without the lock.
-                list = _items.AsReadOnly();
+                // A copy is wrapped under the lock, so callers enumerate a snapshot that other
+                // threads cannot change.
+                list = new List<ItemSession>(_items).AsReadOnly();
             }
             return list;
         }

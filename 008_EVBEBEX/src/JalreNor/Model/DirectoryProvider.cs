@@ -61,8 +61,8 @@ namespace JalreNor.Model
         internal static void ResolveDirectory(ref string path, params string[] parts)
         {
             // For a base of C:\App\, the parts "Cache", "Logs" give C:\App\Cache\Logs. The trim
-            // strips leading and trailing backslashes.
-            path = Path.Combine(new[] { Application }.Concat(parts).ToArray()).Trim('\\');
+            // strips trailing backslashes only, so a network path keeps its leading ones.
+            path = Path.Combine(new[] { Application }.Concat(parts).ToArray()).TrimEnd('\\');
             CreatIfNotExist(path);
         }
     }

@@ -107,10 +107,10 @@ namespace JalreNor.Model
                 hostingItem = _serviceProvider.GetRequiredService(type) as IHostedService;
                 try
                 {
-                    // The returned task is not awaited, so only exceptions thrown before
-                    // StartAsync returns reach this catch. The null check skips types that do not
-                    // implement IHostedService.
-                    hostingItem?.StartAsync(CancellationToken.None).ConfigureAwait(false);
+                    // The returned task is waited for, so a start that fails after its first await
+                    // reaches this catch too. The null check skips types that do not implement
+                    // IHostedService.
+                    hostingItem?.StartAsync(CancellationToken.None).GetAwaiter().GetResult();
                 }
                 catch (Exception ex)
                 {

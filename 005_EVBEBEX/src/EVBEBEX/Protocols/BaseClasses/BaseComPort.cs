@@ -192,10 +192,13 @@ namespace EVBEBEX.Protocols.BaseClasses
         private void BaseComPort_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Reconnects only after Start and before Stop, and only when the port has dropped or
-            // failed to open.
-            if (this.ComListening && !this.serialPort.IsOpen)
+            // failed to open. The check is made under Stop's lock.
+            lock (this.lockObject)
             {
-                this.Start(this.ComPort, this.ComSpeed);
+                if (this.ComListening && !this.serialPort.IsOpen)
+                {
+                    this.Start(this.ComPort, this.ComSpeed);
+                }
             }
         }
 
@@ -299,7 +302,8 @@ namespace EVBEBEX.Protocols.BaseClasses
             try
             {
                 byte[] array = new byte[bytesToRead];
-                serialPort.Read(array, 0, bytesToRead);
+                // Only the bytes actually read are passed on.
+                Array.Resize(ref array, serialPort.Read(array, 0, bytesToRead));
                 // Order matters: bytes go into ByteBuff before ParseData runs, so the parser can
                 // look at everything received so far, including this chunk.
                 this.ByteBuffAdd(array);

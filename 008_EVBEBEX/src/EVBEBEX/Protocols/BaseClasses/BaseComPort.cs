@@ -144,9 +144,12 @@ namespace EVBEBEX.Protocols.BaseClasses
         private void WatchTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // This runs every 5 s. While listening it reopens a port that has closed; after Stop
-            // the flag is false and nothing is reopened.
-            if (ComListening && !serialPort.IsOpen)
-                Start(ComPort, ComSpeed);
+            // the flag is false and nothing is reopened. The check is made under Stop's lock.
+            lock (syncRoot)
+            {
+                if (ComListening && !serialPort.IsOpen)
+                    Start(ComPort, ComSpeed);
+            }
         }
 
         /// <summary>
@@ -261,7 +264,8 @@ namespace EVBEBEX.Protocols.BaseClasses
             {
                 byte[] buff = new byte[n];
 
-                port.Read(buff, 0, n);
+                // Only the bytes actually read are passed on.
+                Array.Resize(ref buff, port.Read(buff, 0, n));
 
                 // Order matters here. Listeners see the raw chunk first, then it is appended.
                 // ProcessData receives only this chunk, while ByteBuff already includes it.

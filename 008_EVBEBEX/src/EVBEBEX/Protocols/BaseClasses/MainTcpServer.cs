@@ -140,7 +140,11 @@ namespace EVBEBEX.Protocols.BaseClasses
         public virtual int HeartbeatInterval
         {
             get => HeartbeatIntervalValue;
-            set => HeartbeatIntervalValue = value;
+            set
+            {
+                HeartbeatIntervalValue = value;
+                HeartbeatTimer.Interval = value * 1000;
+            }
         }
 
         public virtual int ServerPort
@@ -211,8 +215,8 @@ namespace EVBEBEX.Protocols.BaseClasses
             WatchTimer.Interval = 5000;
             SocketServer.ReceiveMessage += this.SocketServer_ReceiveMessage;
 
-            // The interval is read only once, here: 30 s gives 30 * 1000 = 30000 ms. Later
-            // assignments to HeartbeatInterval do not reach the timer.
+            // The interval starts here: 30 s gives 30 * 1000 = 30000 ms. Later assignments to
+            // HeartbeatInterval set the timer too.
             HeartbeatTimer.Interval = this.HeartbeatInterval * 1000;
             SocketServer.ServerErrors += this.SocketServer_ServerErrors;
 
@@ -309,14 +313,17 @@ namespace EVBEBEX.Protocols.BaseClasses
         private void WatchTimer_Elapsed(object e, ElapsedEventArgs o)
         {
             // The port is reopened only while the server is meant to be running. A port dropped
-            // after Stop stays closed.
-            if (ServerStart)
+            // after Stop stays closed: the check is made under the lock that Stop holds.
+            lock (sync_object)
             {
-                if (!SocketServer.IsListen)
+                if (ServerStart)
                 {
-                    // Reopens on the current ServerPort. Start(int) takes the same lock that Start
-                    // and Stop hold, so a reopen cannot interleave with them.
-                    Start(ServerPort);
+                    if (!SocketServer.IsListen)
+                    {
+                        // Reopens on the current ServerPort. Start(int) takes the same lock that
+                        // Start and Stop hold, so a reopen cannot interleave with them.
+                        Start(ServerPort);
+                    }
                 }
             }
         }

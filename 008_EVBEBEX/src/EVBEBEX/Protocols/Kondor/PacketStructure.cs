@@ -68,7 +68,7 @@ namespace EVBEBEX.Protocols.Kondor
             if (value == null || value.Length < 8)
                 throw new ArgumentException("");
 
-            if (!value[0].Equals((byte)0x23) && !value[1].Equals((byte)0))
+            if (!value[0].Equals((byte)0x23) || !value[1].Equals((byte)0))
                 throw new ArgumentException("");
 
             byte[] packetLen = value.Skip(2).Take(2).ToArray();

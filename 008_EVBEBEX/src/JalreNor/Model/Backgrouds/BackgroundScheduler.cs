@@ -149,7 +149,7 @@ namespace JalreNor.Model.Backgrouds
                     _logger.LogCritical(exception, $"[ERROR] {nameof(ExecuteWithRetryAsync)} ({background.GetType().Name}): {exception.Message}", Array.Empty<object>());
 
                     // cooldown before next try
-                    await Task.Delay(TimeSpan.FromSeconds(30));
+                    await Task.Delay(TimeSpan.FromSeconds(30), token);
                 }
             }
         }
@@ -203,9 +203,12 @@ namespace JalreNor.Model.Backgrouds
                     processContext.NextExecutionDateTimeUtc = await background.GetNextExecutionDateTimeUtc(processContext, token);
                 }
 
-                // Sleep until the time the job asked for. A cancelled token ends the wait with
+                // Sleep until the time the job asked for; a time already past gives no wait, so the
+                // next pass runs a job that is due. A cancelled token ends the wait with
                 // OperationCanceledException, which propagates to the retry loop.
                 var dt = processContext.NextExecutionDateTimeUtc - DateTime.UtcNow;
+                if (dt < TimeSpan.Zero)
+                    dt = TimeSpan.Zero;
                 await Task.Delay(dt.Value, token).ConfigureAwait(false);
             }
         }

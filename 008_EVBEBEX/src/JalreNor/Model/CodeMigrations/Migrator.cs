@@ -65,9 +65,9 @@ public class Migrator
             }
             catch (Exception e)
             {
-                _logger.LogError(
-                    $"Error was occurred while migration [{migrationParam.Name}] execution. Exception message: {e.Message}",
-                    e);
+                _logger.LogError(e,
+                    "Error was occurred while migration [{Name}] execution. Exception message: {Message}",
+                    migrationParam.Name, e.Message);
                 throw;
             }
 
