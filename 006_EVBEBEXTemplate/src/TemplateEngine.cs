@@ -217,8 +217,8 @@ namespace EVBEBEX.Template
                     {
                         g = groups.Find(o => o.GUID.Equals(container.Group.GUID));
                     }
-                    // An equal or lower version does not return here and falls through to adding
-                    // the container as a new group.
+                    // A higher version replaces the cached group; an equal or lower one changes
+                    // nothing.
                     if (g != null && container.Group.Version > g.Version)
                     {
                         //редактируем groups
@@ -230,6 +230,8 @@ namespace EVBEBEX.Template
                         SearchAndReplaceGroup(g.Index, container.Codes);
                         return true;
                     }
+                    if (g != null)
+                        return false;
                     g = StorageGroups.Add(container.Group);
                     if (g == null)
                         return false;

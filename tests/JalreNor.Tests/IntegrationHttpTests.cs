@@ -107,6 +107,12 @@ namespace JalreNor.Tests
                 var text = await caller.CallService(options, client => client.GetStringAsync(uri));
                 Assert.Equal("Basic abc", JObject.Parse(text)["Auth"].ToString());
 
+                // A second call with other headers, made while the first is still under way,
+                // does not change the first call's headers.
+                var slow = caller.CallService(new HttpClientOptions { EndPoint = uri }.AddHeader("Authorization", "Basic one"), async client => { await Task.Delay(300); return await client.GetStringAsync(uri); });
+                var fast = caller.CallService(new HttpClientOptions { EndPoint = uri }.AddHeader("Authorization", "Basic two"), client => client.GetStringAsync(uri));
+                Assert.Equal(new[] { "Basic one", "Basic two" }, (await Task.WhenAll(slow, fast)).Select(t => JObject.Parse(t)["Auth"].ToString()));
+
                 using (var web = new WebClientBuilder().AddUserAgent("agent").AddBearerToken("k").Build())
                 {
                     var result = WebResult.Build(true, web.DownloadString(uri));

@@ -151,6 +151,10 @@ namespace JalreNor.Tests
             Assert.Null(engine.Validation(group.Index, "E401"));
             Assert.Equal(EventType.Fire, engine.Validation(group.Index, "E999").Type);
             Assert.Empty(catches.Items);
+            // The same or an older version changes nothing.
+            Assert.False(engine.Import(Container(version: 2)));
+            Assert.False(engine.Import(Container()));
+            Assert.Single(groups.Items);
 
             // A user template (no GUID) is matched by name: the same name is refused.
             var user = new TemplateContainer(new CodeGroup { Name = "Mine" }, new List<CodeItem> { new CodeItem(0, "1", EventType.Test, "Test", 0, 0) });
