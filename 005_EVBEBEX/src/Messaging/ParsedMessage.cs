@@ -60,9 +60,9 @@ namespace Messaging
 
             if (o == CommandKind.Answer)
             {
-                // Unlike the packet parser, the device number is read from offset 5 for answers as
-                // well as items, and hex conversion is always tried.
-                z = (String)NullIfEmpty(SubstringOf(e, 0x5, 0x8));
+                // As in the packet parser, an answer's device number is read from offset 2; hex
+                // conversion is always tried.
+                z = (String)NullIfEmpty(SubstringOf(e, 0x2, 0x8));
                 var aa = EVBEBEX.Protocols.HelpersMain.NumIsHex(z);
                 this.Value = aa.Item1 ? aa.Item2 : z;
             }

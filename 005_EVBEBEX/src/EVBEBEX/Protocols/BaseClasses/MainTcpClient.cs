@@ -252,10 +252,10 @@ namespace EVBEBEX.Protocols.BaseClasses
 		public void Send(ItemMainPacket data)
 		{
 			this.packetQueue.Enqueue(data);
-			// Sends at once only when this is the sole queued item and Peek returns null;
-			// otherwise the packet waits for the watch timer, which dequeues one packet per 5 s
-			// tick.
-			if ((packetQueue.Count() == 1) && (this.packetQueue.Peek() == null))
+			// Sends at once only when this is the sole queued item and no packet waits for its
+			// acknowledgement; otherwise the packet waits for the watch timer, which dequeues one
+			// packet per 5 s tick.
+			if ((packetQueue.Count() == 1) && (this.packetQueue.DequeuePacket() == null))
 			{
 				SendFromQueue(this.packetQueue.Dequeue());
 			}

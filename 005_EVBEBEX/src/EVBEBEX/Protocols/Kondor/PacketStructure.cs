@@ -55,7 +55,7 @@ namespace EVBEBEX.Protocols.Kondor
         /// <exception cref="ArgumentException"></exception>
         public PacketStructure(byte[] value)
         {
-            if ((value[0] != 35) && (value[1] != (byte)0))
+            if ((value[0] != 35) || (value[1] != (byte)0))
             {
                 throw new ArgumentException(ResourceLookup.ResourceStrings.GetString(376));
             }

@@ -59,10 +59,11 @@ namespace EVBEBEX.Protocols.Surgard
                     if (answer == 6)
                     {
                         // Если есть пакет, ожидающий подтверждения
-                        if (packetQueue.DequeuePacket() != null)
+                        var acknowledged = packetQueue.DequeuePacket();
+                        if (acknowledged != null)
                         {
                             // Вызвать отправку сообщения в формате CallSendStatus
-                            CallSendStatus((ItemMainPacket)packetQueue.DequeuePacket());
+                            CallSendStatus((ItemMainPacket)acknowledged);
                             // Очистить подтверждение
                             packetQueue.AcknowledgeMessage();
                             // И сразу начать отправку следующего
