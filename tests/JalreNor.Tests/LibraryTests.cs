@@ -183,8 +183,8 @@ namespace JalreNor.Tests
         {
             var formater = new DestinationFormater();
             var sip = formater.FromSip("\"Ivan\" <sip:8(916)123-45-67@pbx.local>;tag=1");
-            // The address runs to the last '>' or ';', as in DestinationInfo.
-            Assert.Equal(("8(916)123-45-67@pbx.local>", "79161234567"), (sip.Sip, sip.Phone));
+            // The address ends at the first '>' or ';'.
+            Assert.Equal(("8(916)123-45-67@pbx.local", "79161234567"), (sip.Sip, sip.Phone));
             Assert.Equal("79161234567", formater.FromSip("<sip:9161234567@pbx>").Phone);
             Assert.Null(formater.FromSip("no address"));
             Assert.Equal(" 123 ", formater.FromPhone(" 123 ").Value);

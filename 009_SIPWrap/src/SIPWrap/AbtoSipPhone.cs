@@ -328,11 +328,10 @@ namespace SIPWrap
 
         public LineInfo GetLine(int index)
         {
-            // Uses First, not FirstOrDefault, so an index with no matching line throws
-            // InvalidOperationException rather than returning null; the null checks in callers
-            // never see null from here. Snapshotting with ToArray lets the search run on a copy
-            // while _lines is cleared and refilled by _initializeLines.
-            return _lines.ToArray().First(o => o.Index == index);
+            // An index with no matching line, such as CurrentLine before any line switch, gives
+            // null for the callers' null checks. Snapshotting with ToArray lets the search run on
+            // a copy while _lines is cleared and refilled by _initializeLines.
+            return _lines.ToArray().FirstOrDefault(o => o.Index == index);
         }
 
         public LineInfo GetFreeLine()

@@ -22,8 +22,9 @@ namespace SIPWrap
             // Characters that only decorate a phone number.
             this.ignoredChars = new[] { '+', '-', '(', ')', ' ' };
             this.timeout = TimeSpan.FromMilliseconds(500);
-            // The address pattern DestinationInfo uses: what follows "sip:" up to '>' or ';'.
-            this.sipRegex = new Regex(@"sip:(.+)[>;]", RegexOptions.None, this.timeout);
+            // The address pattern DestinationInfo uses: what follows "sip:" up to the first '>'
+            // or ';'.
+            this.sipRegex = new Regex(@"sip:(.+?)[>;]", RegexOptions.None, this.timeout);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -36,10 +37,10 @@ namespace SIPWrap
             }
 
             CallerIdentifier m = new CallerIdentifier();
-            // Value keeps the untrimmed input, while Phone holds the trimmed form used for
-            // matching.
+            // Value keeps the untrimmed input, while Phone holds the stripped and normalised form
+            // used for matching, as FromSip gives it.
             m.Value = phone;
-            m.Phone = phone.Trim();
+            m.Phone = ConfigPhone(RemoveIgnoredChars(phone)).Trim();
 
             return m;
         }

@@ -28,8 +28,8 @@ namespace SIPWrap
         {
             Value = destination;
 
-            // The group is greedy, so it runs to the last '>' or ';' in the string, not the first.
-            Regex regexSIP = new Regex(@"sip:(.+)[>;]");
+            // The group is lazy, so it ends at the first '>' or ';' after the address.
+            Regex regexSIP = new Regex(@"sip:(.+?)[>;]");
             if (regexSIP.IsMatch(destination))
                 Sip = regexSIP.Match(destination).Groups[1].ToString();
             else

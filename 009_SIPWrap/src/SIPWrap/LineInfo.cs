@@ -118,13 +118,17 @@ namespace SIPWrap
         /// </summary>
         public void Dispose()
         {
-            Status = LineStatus.Free;
-            ConnectionId = -1;
-            Sound = null;
-            InputDtmf = null;
-            ClearDtmf();
-            Destination = null;
-            PlayFile = false;
+            // Sound and PlayFile change together under the lock, as in SetSound.
+            lock (syncRoot)
+            {
+                Status = LineStatus.Free;
+                ConnectionId = -1;
+                Sound = null;
+                InputDtmf = null;
+                ClearDtmf();
+                Destination = null;
+                PlayFile = false;
+            }
         }
 
         public LineInfo()

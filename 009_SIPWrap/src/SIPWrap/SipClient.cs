@@ -310,7 +310,8 @@ namespace SIPWrap
 			catch (Exception ex) 
 			{
 				// Exceptions from Connect are reported as a state change rather than thrown from
-				// Start.
+				// Start. The token source is cancelled, so Start may be called again.
+				cancelTokenSource.Cancel();
 				State = SipStateType.RegisteredError;
 				OnChangeState(ex.Message);
 			}
@@ -496,11 +497,13 @@ namespace SIPWrap
 			phone.TransferCallLine(lineId, sender.Value);
 			OnCallTransferred(line, sender);
 			// A transferred line is hung up after 1.5 s unless the phone has already cleared it.
-			// The check runs on a pool thread and reads line.State without a lock.
+			// The check runs on a pool thread and reads line.State without a lock; a new call on
+			// the line has another caller and is left alone.
+			var transferred = line.Caller;
 			ThreadPool.QueueUserWorkItem(_ =>
 			{
 				Thread.Sleep(1500);
-				if (line.State != LineStateType.Free)
+				if (line.State != LineStateType.Free && line.Caller == transferred)
 				{
 					Handup(line.Id);
 				}
@@ -625,7 +628,7 @@ namespace SIPWrap
 		/// <param name="line">адрес телфона клиента</param>
 		private void OnIncomingCall(LineContext line)
 		{
-			eventHandler.OnIncomingCall(line, cancelTokenSource.Token);
+			eventHandler.OnIncomingCall(line, cancelTokenSource?.Token ?? new CancellationToken(true));
 		}
 		/// <summary>
 		/// Вызывает событие исходящего вызова.
@@ -633,7 +636,7 @@ namespace SIPWrap
 		/// <param name="line">адрес телфона клиента</param>
 		private void OnOutgoingCall(LineContext line)
 		{
-			eventHandler.OnOutgoingCall(line, cancelTokenSource.Token);
+			eventHandler.OnOutgoingCall(line, cancelTokenSource?.Token ?? new CancellationToken(true));
 		}
 		/// <summary>
 		/// Вызывает событие начала звонка.
@@ -641,7 +644,7 @@ namespace SIPWrap
 		/// <param name="line">линия телефона</param>
 		private void OnCallStart(LineContext line)
 		{
-			eventHandler.OnCallStart(line, cancelTokenSource.Token);
+			eventHandler.OnCallStart(line, cancelTokenSource?.Token ?? new CancellationToken(true));
 		}
 		/// <summary>
 		/// Вызывает событие получения набранных DTMF сигналов
@@ -649,7 +652,7 @@ namespace SIPWrap
 		/// <param name="line">линия телефона</param>
 		private void OnReceiveTone(LineContext line)
 		{
-			eventHandler.OnReceiveTone(line, cancelTokenSource.Token);
+			eventHandler.OnReceiveTone(line, cancelTokenSource?.Token ?? new CancellationToken(true));
 		}
 		/// <summary>
 		/// Вызывает событие завершения звонка.
@@ -658,7 +661,7 @@ namespace SIPWrap
 		/// <param name="destination">адрес телефона назначения</param>
 		private void OnCallEnd(LineContext line, CallerIdentifier destination)
 		{
-			eventHandler.OnCallEnd(line, destination, cancelTokenSource.Token);
+			eventHandler.OnCallEnd(line, destination, cancelTokenSource?.Token ?? new CancellationToken(true));
 		}
 		/// <summary>
 		/// Вызывает событие завершения воспроизведения звука
@@ -667,7 +670,7 @@ namespace SIPWrap
 		/// <param name="sound">звуковой файл</param>
 		private void OnPlayStop(LineContext line, SoundMetadata sound)
 		{
-			eventHandler.OnPlayStop(line, sound, cancelTokenSource.Token);
+			eventHandler.OnPlayStop(line, sound, cancelTokenSource?.Token ?? new CancellationToken(true));
 		}
 		/// <summary>
 		/// Вызывает событие начала воспроизведения звука
@@ -676,7 +679,7 @@ namespace SIPWrap
 		/// <param name="sound">звуковой файл</param>
 		private void OnPlayStart(LineContext line, SoundMetadata sound)
 		{
-			eventHandler.OnPlayStart(line, sound, cancelTokenSource.Token);
+			eventHandler.OnPlayStart(line, sound, cancelTokenSource?.Token ?? new CancellationToken(true));
 		}
 		/// <summary>
 		/// Вызывает событие перевода звонка
@@ -685,7 +688,7 @@ namespace SIPWrap
 		/// <param name="sender">номер отправителя</param>
 		private void OnCallTransferred(LineContext line, CallerIdentifier sender)
 		{
-			eventHandler.OnCallTransferred(line, sender, cancelTokenSource.Token);
+			eventHandler.OnCallTransferred(line, sender, cancelTokenSource?.Token ?? new CancellationToken(true));
 		}
 		/// <summary>
 		/// Очищает список линий

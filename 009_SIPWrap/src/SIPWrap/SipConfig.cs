@@ -95,6 +95,7 @@ namespace SIPWrap
         {
             Tag = tag;
             Path = @file;
+            Duration = GetSoundLength(file);
         }
 
         [DllImport("winmm.dll")]
