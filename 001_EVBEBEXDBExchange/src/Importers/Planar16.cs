@@ -280,7 +280,7 @@ namespace EVBEBEX.DBExchange.Importers
             {
                 try
                 {
-                    string query = $@"select * from USER_KEY where KEY_REG_N = @key";
+                    string query = $@"select * from USER_KEY where KEY_PAS_N = @key";
 
                     using (FbCommand cmd = new FbCommand(query, con))
                     {
@@ -441,11 +441,11 @@ namespace EVBEBEX.DBExchange.Importers
 
             // Partitions link to sites through type 5 rows: a type 5 row maps its own KEY_IDN to
             // the site id in Down. A type 6 row is a partition whose Down points at a type 5
-            // KEY_IDN. Type 6 rows are only resolved if their type 5 row came earlier in the
-            // table, because the map fills in a single pass.
+            // KEY_IDN. The rows are taken in order of their type, so every type 5 row is mapped
+            // before the type 6 rows that point at it.
             if (table != null && objects.Count > 0)
             {
-                foreach (DataRow row in table.Rows)
+                foreach (DataRow row in table.Rows.Cast<DataRow>().OrderBy(r => r["Type"] is short type ? type : 0))
                 {
                     short internalZoneNumber;
                     var trueZoneType = row["Type"];
@@ -586,7 +586,9 @@ namespace EVBEBEX.DBExchange.Importers
 
                     var employee = new ExUser()
                     {
-                        Id = hkProg + (short)row["KEY_REG_N"],
+                        // The site id fills the high 16 bits and the key number the low ones, so
+                        // two users share an Id only when both values match.
+                        Id = hkProg << 16 | (ushort)(short)row["KEY_REG_N"],
                         ObjectID = hkProg,
 
                         KeyNumber = row["KEY_REG_N"].ToString(),
