@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -96,9 +97,13 @@ namespace Scheduling.Registry
             // leaving this job unregistered yet still started.
             _Items.TryAdd(key, timer);
 
-            // Not awaited: Schedule returns at once. When an old job finishes late, its
-            // Remove(key) can drop and stop a newer job under the same key.
-            timer.Start(() => Remove(key));
+            // Not awaited: Schedule returns at once. The cleanup removes only this job's own
+            // entry, so an old job that finishes late leaves a newer job under the same key.
+            timer.Start(() =>
+            {
+                if (((ICollection<KeyValuePair<object, PeriodicJob>>)_Items).Remove(new KeyValuePair<object, PeriodicJob>(key, timer)))
+                    timer.Stop();
+            });
         }
 
         /// <summary>

@@ -180,9 +180,10 @@ namespace EVBEBEX.Integration.Solnonex
             // The returned flag reflects only the switch into service mode, not the delayed close
             // and serviced steps.
             var serviced = await SetStatus((int) integrationObject.Id, ObjectStatusType.Service, cancellationToken);
-            // timeService.Value throws when no duration is passed, and by then the site is already
-            // in service mode; PanicTest always supplies one from config.IntervalPanicTest.
-            tokenStore.Dispatch(number, timeService.Value, TimeService);
+            // With no duration the site stays in service mode and no delayed close is scheduled;
+            // PanicTest always supplies one from config.IntervalPanicTest.
+            if (timeService.HasValue)
+                tokenStore.Dispatch(number, timeService.Value, TimeService);
             return serviced;
         }
 
