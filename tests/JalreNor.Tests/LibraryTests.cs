@@ -54,6 +54,21 @@ namespace JalreNor.Tests
             TestHelpers.WaitUntil(() => server.Online == 1);
             second.Disconnect();
             TestHelpers.WaitUntil(() => server.Online == 0);
+
+            // A client that reconnects from its Disconnected handler keeps the new connection.
+            for (var i = 0; i < 5; i++)
+            {
+                var again = new EasySocketNet.TcpClient();
+                var reconnect = false;
+                again.OnChangeStatus += (s, e) => { if (e.Status == ClientStatusType.Disconnected && reconnect) { reconnect = false; again.Connect("127.0.0.1", port); } };
+                again.Connect("127.0.0.1", port);
+                TestHelpers.WaitUntil(() => again.Status == ClientStatusType.Connected);
+                reconnect = true;
+                again.Disconnect();
+                Thread.Sleep(300);
+                Assert.Equal(ClientStatusType.Connected, again.Status);
+                again.Disconnect();
+            }
             server.Stop();
             Assert.Contains(ServerStatusType.Listening, serverStatus);
             Assert.Contains(ClientStatusType.Connected, clientStatus);

@@ -37,6 +37,7 @@ namespace EasySocketNet
         /// </summary>
         volatile private ClientStatusType mStatus = ClientStatusType.Disconnected;
         private bool mIsDebug;
+        private readonly object mReleaseLock = new object();
         private bool mIsDisposed = false;
         #endregion
 
@@ -158,6 +159,8 @@ namespace EasySocketNet
         /// </remarks>
         public void Disconnect()
         {
+            // The socket being disconnected; a handler that reconnects meanwhile makes another.
+            var socket = mSocket;
             try
             {
                 // Skipped while a disconnect is in progress or already finished, so a repeated
@@ -166,19 +169,19 @@ namespace EasySocketNet
                 {
                     this.mStatus = ClientStatusType.Disconnection;
                     OnChanged();
-                    if (mSocket != null)
+                    if (socket != null)
                     {
                         // Linger of 1 second limits how long Close blocks while unsent data is
                         // flushed.
                         var linger = new LingerOption(true, 1);
-                        mSocket.LingerState = linger;
+                        socket.LingerState = linger;
                         //如果還是連線中
-                        if (mSocket.Connected)
+                        if (socket.Connected)
                         {
-                            // mSocket may be nulled by a callback on another thread between these
-                            // calls, hence the null-conditional calls.
-                            mSocket?.Shutdown(SocketShutdown.Both);
-                            mSocket?.BeginDisconnect(false, new AsyncCallback(OnDisconnected), mSocket);
+                            // The socket taken above is used throughout, so a reconnect that
+                            // replaces it meanwhile is not shut down.
+                            socket.Shutdown(SocketShutdown.Both);
+                            socket.BeginDisconnect(false, new AsyncCallback(OnDisconnected), socket);
                         }
                     }
                 }
@@ -192,8 +195,9 @@ namespace EasySocketNet
             finally
             {
                 // Runs whatever the status, so the socket is disposed and buffers cleared even
-                // when the earlier steps threw or were skipped.
-                ReleaseConnection();
+                // when the earlier steps threw or were skipped, unless a receive callback has
+                // already released it and a new connection has taken its place.
+                ReleaseConnection(socket);
             }
         }
         /// <summary>
@@ -220,6 +224,20 @@ namespace EasySocketNet
                     // A send that cannot even start is treated as a broken connection.
                     Disconnect();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Releases the connection only while the given socket is still the current one, so a
+        /// late callback of an earlier socket leaves a newer connection alone. The lock lets one
+        /// release of a socket run at a time, including a reconnect from its status handler.
+        /// </summary>
+        private void ReleaseConnection(object socket)
+        {
+            lock (mReleaseLock)
+            {
+                if (socket == mSocket)
+                    ReleaseConnection();
             }
         }
 
@@ -301,9 +319,9 @@ namespace EasySocketNet
             int size;
             try
             {
-                // A receive pending on a socket that a later Connect has replaced leaves the new
-                // connection alone.
-                if (mSocket != null && e.AsyncState != mSocket)
+                // A receive pending on a socket that was released, or that a later Connect has
+                // replaced, leaves the current connection alone.
+                if (e.AsyncState != mSocket)
                     return;
                 if (mSocket != null)
                 {
@@ -314,7 +332,7 @@ namespace EasySocketNet
                         // 沒有數據長度為0，代表對方已關閉
                         if (size <= 0)
                         {
-                            ReleaseConnection();
+                            ReleaseConnection(e.AsyncState);
                             return;
                         }
                         // 保存片段
@@ -332,7 +350,7 @@ namespace EasySocketNet
                     else
                     {
                         // 已經不連線，觸發中斷動作。
-                        ReleaseConnection();
+                        ReleaseConnection(e.AsyncState);
                         return;
                     }
                     // 再次等待下一個時間到來。
@@ -342,7 +360,7 @@ namespace EasySocketNet
                 {
                     // A null socket means a release already happened on another path, so the loop
                     // stops here.
-                    ReleaseConnection();
+                    ReleaseConnection(e.AsyncState);
                 }
 
             }
@@ -353,7 +371,7 @@ namespace EasySocketNet
                 }
                 // Any receive error, including one from a socket disposed mid-receive, ends the
                 // connection without going through Disconnection.
-                ReleaseConnection();
+                ReleaseConnection(e.AsyncState);
             }
 
         }
@@ -393,8 +411,7 @@ namespace EasySocketNet
             }
             finally
             {
-                if (socket == mSocket)
-                    ReleaseConnection();
+                ReleaseConnection(socket);
             }
         }
         #endregion
