@@ -75,6 +75,24 @@ namespace JalreNor.Tests
         }
 
         [Fact]
+        public void CysanixTcpClient_ConnectedAgainWhileConnecting_KeepsTheNewConnection()
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            for (var i = 0; i < 5; i++)
+            {
+                var client = new CYSANIX.Sockets.Tcp.TcpClient();
+                client.Connect("127.0.0.1", port);
+                client.Connect("127.0.0.1", port);
+                Thread.Sleep(300);
+                Assert.True(client.IsConnected);
+                client.Disconnect();
+            }
+            listener.Stop();
+        }
+
+        [Fact]
         public void CysanixUdp_ExchangesDatagramsBothWays()
         {
             var port = TestHelpers.FreePort();

@@ -414,14 +414,18 @@ namespace CYSANIX.Sockets.Tcp
             catch (SocketException e)
             {
                 RaiseClientError(ClientErrorType.ConnectSocketError, e.Message);
-                //Отключаемся полностью
-                Disconnect();
+                //Отключаемся полностью, если сокет попытки всё ещё текущий
+                lock (lockSocket)
+                    if (ar.AsyncState == Socket)
+                        Disconnect();
             }
             catch (Exception e)
             {
                 RaiseClientError(ClientErrorType.ConnectSocketError, e.Message);
-                //Отключаемся полностью
-                Disconnect();
+                //Отключаемся полностью, если сокет попытки всё ещё текущий
+                lock (lockSocket)
+                    if (ar.AsyncState == Socket)
+                        Disconnect();
             }
         }
 
