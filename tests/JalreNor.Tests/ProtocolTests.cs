@@ -62,6 +62,15 @@ namespace JalreNor.Tests
                 Assert.Equal(3, server.ReceivePacket);
                 Assert.Equal(2, server.SessionsManager.CountSession);
                 Assert.Single(server.SessionsManager.GetSessions("1234"));
+                // The session list handed out is a snapshot.
+                var sessions = server.SessionsManager.GetSessions();
+                Send(panel, "00000099|0F|0|0|0|01<CR>");
+                TestHelpers.WaitUntil(() => server.SessionsManager.CountSession == 3);
+                Assert.Equal(2, sessions.Count);
+
+                // A heartbeat interval set on a running server takes effect at once.
+                server.HeartbeatInterval = 1;
+                Assert.Equal(new byte[] { 0 }, TestHelpers.ReadAvailable(panel.GetStream(), 1, 3000));
             }
             server.Stop();
             TestHelpers.WaitUntil(() => !server.IsListening);
