@@ -65,6 +65,7 @@ namespace JalreNor.Tests
                 TestHelpers.WaitUntil(() => again.Status == ClientStatusType.Connected);
                 reconnect = true;
                 again.Disconnect();
+                TestHelpers.WaitUntil(() => again.Status == ClientStatusType.Connected);
                 Thread.Sleep(300);
                 Assert.Equal(ClientStatusType.Connected, again.Status);
                 again.Disconnect();
@@ -85,6 +86,7 @@ namespace JalreNor.Tests
                 var client = new CYSANIX.Sockets.Tcp.TcpClient();
                 client.Connect("127.0.0.1", port);
                 client.Connect("127.0.0.1", port);
+                TestHelpers.WaitUntil(() => client.IsConnected);
                 Thread.Sleep(300);
                 Assert.True(client.IsConnected);
                 client.Disconnect();
