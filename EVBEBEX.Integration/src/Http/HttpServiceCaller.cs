@@ -47,9 +47,7 @@ namespace EVBEBEX.Integration.Http
                     _httpClient.DefaultRequestHeaders.TryAddWithoutValidation(header.Key, header.Value);
                 }
 
-                var result = await func(_httpClient);
-
-                return result;
+                return await func(_httpClient);
             }
             finally
             {

@@ -66,11 +66,10 @@ namespace EVBEBEX.Integration.Http
 
         public WebClientBuilder RemoveHeader(string name)
         {
-            // Throws on the first pass for a blank name, so this loop never repeats.
-            while (string.IsNullOrWhiteSpace(name))
+            if (string.IsNullOrWhiteSpace(name))
                 throw new ArgumentNullException("name");
 
-            while (Headers.ContainsKey(name))
+            if (Headers.ContainsKey(name))
             {
                 Headers.Remove(name);
             }

@@ -59,20 +59,16 @@ namespace EVBEBEX.Integration.Http
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void Dispose(bool disposing)
         {
-            // The loop runs at most one clearing pass: the flag set below makes the next check
-            // break, and later calls break at once.
-            while (true)
+            // Only the first call clears; later calls return at once.
+            if (isItDispossed)
             {
-                if (isItDispossed)
-                {
-                    break;
-                }
-
-                Response = default(string);
-                Message = default(string);
-
-                isItDispossed = true;
+                return;
             }
+
+            Response = null;
+            Message = null;
+
+            isItDispossed = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

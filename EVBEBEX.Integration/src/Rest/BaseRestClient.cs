@@ -40,8 +40,7 @@ namespace EVBEBEX.Integration.Rest
             {
                 // The UriBuilder overloads only build the URL and delegate to the string overload;
                 // their catch mostly covers failures in url.Build() or a null url.
-                var result = await PostAsync<T>(url.Build(), data);
-                return result;
+                return await PostAsync<T>(url.Build(), data);
             }
             catch(Exception ex)
             {
@@ -54,8 +53,7 @@ namespace EVBEBEX.Integration.Rest
             try
             {
                 // Sends a JSON body built from a null object rather than an empty request.
-                var result = await PostAsync<object>(url.Build(), null);
-                return result;
+                return await PostAsync<object>(url.Build(), null);
             }
             catch(Exception ex)
             {
@@ -67,8 +65,7 @@ namespace EVBEBEX.Integration.Rest
         {
             try
             {
-                var result = await PostAsync<object>(url, null);
-                return result;
+                return await PostAsync<object>(url, null);
             }
             catch(Exception ex)
             {
@@ -80,8 +77,7 @@ namespace EVBEBEX.Integration.Rest
         {
             try
             {
-                var result = await PutAsync<T>(url.Build(), data);
-                return result;
+                return await PutAsync<T>(url.Build(), data);
             }
             catch(Exception ex)
             {
@@ -93,8 +89,7 @@ namespace EVBEBEX.Integration.Rest
         {
             try
             {
-                var result = await PutAsync<object>(url.Build(), null);
-                return result;
+                return await PutAsync<object>(url.Build(), null);
             }
             catch(Exception ex)
             {
@@ -106,8 +101,7 @@ namespace EVBEBEX.Integration.Rest
         {
             try
             {
-                var result = await PutAsync<object>(url, null);
-                return result;
+                return await PutAsync<object>(url, null);
             }
             catch(Exception ex)
             {
