@@ -83,7 +83,7 @@ namespace EVBEBEX.Protocols.Almaz711
                         ReceivePacket++;
 
                         //проверка пакета фильтром
-                        if (C2dEBWY8EE().G7QQurPCq(packet, FilterTimeout, FilterOnlyMain))
+                        if (GetDispatcher().AddOrRefresh(packet, FilterTimeout, FilterOnlyMain))
                         {
                             // A packet the filter flags is handed on as duplicate data only and
                             // never reaches CallReceiveData.

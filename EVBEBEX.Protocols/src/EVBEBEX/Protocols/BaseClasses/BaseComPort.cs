@@ -354,7 +354,7 @@ namespace EVBEBEX.Protocols.BaseClasses
                         this.CallComStatus(EVBEBEX.Protocols.ComStatus.Error);
                     }
                 }
-                this.GetReceiveBuffer().HdJiLgsEP();
+                this.GetReceiveBuffer().ClearPackets();
                 this.ReceivePacket = 0;
                 // Listening is set before Open, so if Open throws the watchdog keeps retrying
                 // every 5 s until the port opens or Stop is called.
@@ -409,7 +409,7 @@ namespace EVBEBEX.Protocols.BaseClasses
                         this.CallComStatus(EVBEBEX.Protocols.ComStatus.Error);
                     }
                 }
-                this.GetReceiveBuffer().HdJiLgsEP();
+                this.GetReceiveBuffer().ClearPackets();
                 this.ComListening = true;
                 this.WatchTimer.Enabled = true;
                 this.HeartbeatTimer.Enabled = true;
@@ -454,7 +454,7 @@ namespace EVBEBEX.Protocols.BaseClasses
                     this.CallErrorMessage(new DataErrorArgs(exServer.StackTrace, exServer.Message));
                     this.CallComStatus(EVBEBEX.Protocols.ComStatus.Error);
                 }
-                this.GetReceiveBuffer().HdJiLgsEP();
+                this.GetReceiveBuffer().ClearPackets();
                 this.ReceivePacket = 0;
             }
         }
