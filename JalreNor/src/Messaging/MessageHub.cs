@@ -66,15 +66,15 @@ namespace Messaging {
                         Messages.RemoveAt(0);
 
                         // A Send status is raised only when no other queued entry has the same
-                        // LbnqFKeTHN() value, so entries sharing a value report once, after the
+                        // GetMessageId() value, so entries sharing a value report once, after the
                         // last of them leaves the queue. Entries whose value is -1 raise no event.
-                        if (message.LbnqFKeTHN() != -1 && Messages.Find(e => e.LbnqFKeTHN() == message.LbnqFKeTHN()) == null) {
+                        if (message.GetMessageId() != -1 && Messages.Find(e => e.GetMessageId() == message.GetMessageId()) == null) {
                             Task.Factory.StartNew(() => {
                                 // The delegate is copied into a local first, so a handler removed
                                 // concurrently cannot leave a null between the check and the call.
                                 var handler = sendStatusHandlers;
                                 if (handler != null) {
-                                    handler(this, new SendStatusArg(MessageSendStatus.Send, message.LbnqFKeTHN()));
+                                    handler(this, new SendStatusArg(MessageSendStatus.Send, message.GetMessageId()));
                                 }
                             });
                         }
@@ -95,16 +95,16 @@ namespace Messaging {
                 lock (Messages) {
                     if (Messages.Count() > 0) {
                         var message = Messages[0];
-                        if (message.LbnqFKeTHN() != -1) {
-                            // On failure every entry sharing the head's LbnqFKeTHN() value is
+                        if (message.GetMessageId() != -1) {
+                            // On failure every entry sharing the head's GetMessageId() value is
                             // dropped together, so the rest of that group is never sent, and a
                             // single Error status is raised.
-                            Messages.RemoveAll(e => e.LbnqFKeTHN() == message.LbnqFKeTHN());
+                            Messages.RemoveAll(e => e.GetMessageId() == message.GetMessageId());
 
                             Task.Factory.StartNew(() => {
                                 var handler = sendStatusHandlers;
                                 if (handler != null) {
-                                    handler(this, new SendStatusArg(MessageSendStatus.Error, message.LbnqFKeTHN()));
+                                    handler(this, new SendStatusArg(MessageSendStatus.Error, message.GetMessageId()));
                                 }
                             });
 
