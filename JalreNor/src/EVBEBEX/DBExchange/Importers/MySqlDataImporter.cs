@@ -1,78 +1,122 @@
-using EVBEBEX.DBExchange.Arguments;
-using EVBEBEX.DBExchange.Data;
-using EVBEBEX.DBExchange.Const;
 using System;
-using System.Collections.Generic;
+using System.Data;
+using EVBEBEX.DBExchange.Const;
+using EVBEBEX.DBExchange.Arguments;
 using System.Threading.Tasks;
 using MySql.Data.MySqlClient;
+using EVBEBEX.DBExchange.Interface;
 
 namespace EVBEBEX.DBExchange.Importers
 {
-    public partial class MySqlDataImporter
+    /// <summary>
+    /// Import for PCN
+    /// </summary>
+    public partial class MySqlDataImporter : IDataImporter
     {
         /// <summary>
-        /// Reads objects, sections, zones and users over four separate connections, one after
-        /// another, and packs them into one result. Success is reported only when all four lists
-        /// come back non-null; an empty list still counts as success.
+        /// Raised from thread-pool tasks rather than the calling thread, so handlers must not
+        /// assume they run on the caller's thread.
         /// </summary>
-        public ImportResult ImportAll()
+        public event EventHandler<ErrorArgs> OnErrorImport;
+
+        private string _server = string.Empty;
+        private string _port = string.Empty;
+        private string _database = string.Empty;
+        private string _login = string.Empty;
+        private string _password = string.Empty;
+
+        public MySqlDataImporter()
         {
-            var timeStart = DateTime.Now;
-            List<ExObject> objects = null;
-            List<ExSection> sections = null;
-            List<ExZone> zones = null;
-            List<ExUser> users = null;
-            ImportResult Result = null;
+        }
+
+        #region Chainable settings
+
+        /// <summary>
+        /// This importer reads from a database, so the file setting is accepted for the chainable
+        /// interface and ignored.
+        /// </summary>
+        public IDataImporter SetFile(string value) => this;
+
+        public IDataImporter SetServer(string value)
+        {
+            _server = value;
+            return this;
+        }
+        public IDataImporter SetPort(int value)
+        {
+            // The port is kept as text and converted back to an unsigned number when the
+            // connection string is built.
+            _port = value.ToString();
+            return this;
+        }
+        public IDataImporter SetDatabase(string value)
+        {
+            _database = value;
+            return this;
+        }
+        public IDataImporter SetLogin(string value)
+        {
+            _login = value;
+            return this;
+        }
+
+        public IDataImporter SetPassword(string value)
+        {
+            _password = value;
+            return this;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// GetConnection reports an open failure through the event instead of throwing, so the
+        /// connection state is the only sign of success.
+        /// </summary>
+        public bool TestConnection()
+        {
+            var connect = GetConnection();
+            var status = (connect.State == ConnectionState.Open);
+            // The close task is not awaited and the connection is not disposed.
+            connect.CloseAsync();
+            return status;
+        }
+
+        #region Helpers
+
+        /// <summary>
+        /// Get connecting string
+        /// </summary>
+        private string GetConnectionString()
+        {
+            return new MySqlConnectionStringBuilder()
+            {
+                Server = _server,
+                Port = Convert.ToUInt32(_port),
+                Database = _database,
+                UserID = _login,
+                Password = _password,
+                SslMode = MySqlSslMode.Preferred
+            }.ToString();
+        }
+
+        /// <summary>
+        /// Creating instance of MySqlConnection
+        /// </summary>
+        private MySqlConnection GetConnection()
+        {
+            var connect = new MySqlConnection(GetConnectionString());
             try
             {
-                objects = GetObjects();
-                sections = GetSections();
-                zones = GetZones();
-                users = GetUsers();
-                // Each getter returns null both when its connection did not open and when it
-                // threw, so either case fails the whole import here.
-                if (objects == null || sections == null || zones == null || users == null)
-                {
-                    // The error event is raised on a thread-pool task, so the caller may get the
-                    // result before handlers run.
-                    _ = Task.Factory.StartNew(() => OnErrorImport?.Invoke(this, new ErrorArgs(_ERROR_DB_CONNECT_CLOSE.Message, "")));
-                    Result = new ImportResult
-                    {
-                        Time = DateTime.Now - timeStart,
-                        Success = false,
-                        ErrorText = _ERROR_DB_CONNECT_CLOSE.Message
-                    };
-                }
-                else
-                {
-                    Result = new ImportResult
-                    {
-                        Time = DateTime.Now - timeStart,
-                        Success = true,
-                        Data = new DataExCollection
-                        {
-                            ListObject = objects,
-                            ListSection = sections,
-                            ListZone = zones,
-                            ListKey = new List<ExKey>(),
-                            ListUser = users
-                        }
-                    };
-                }
+                // A failed open is swallowed and the closed connection is still returned, so every
+                // caller must check State before using it.
+                connect.Open();
             }
             catch (Exception e)
             {
-                // The text sent to the event is the real exception message, but the result reports
-                // the generic connection error text.
                 _ = Task.Factory.StartNew(() => OnErrorImport?.Invoke(this, new ErrorArgs(e.Message, e.StackTrace)));
-                Result = new ImportResult()
-                {
-                    Time = DateTime.Now - timeStart,
-                    Success = false,
-                    ErrorText = _ERROR_DB_CONNECT_CLOSE.Message
-                };
             }
-            return Result;
+            return connect;
         }
+        #endregion
     }
 }
