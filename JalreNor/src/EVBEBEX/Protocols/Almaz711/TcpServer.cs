@@ -3,7 +3,6 @@ using CYSANIX.Sockets.Value;
 using EVBEBEX.Protocols.Arguments;
 using EVBEBEX.Protocols.BaseClasses;
 using Localization;
-using PacketCleanup;
 using System;
 using System.Text;
 
@@ -53,7 +52,7 @@ namespace EVBEBEX.Protocols.Almaz711
 
                         // True means the item was already seen within the filter timeout, so it
                         // goes out as a duplicate.
-                        if (((PacketExpiryService)GetDispatcher()).AddOrRefresh(nt, FilterTimeout, FilterOnlyMain))
+                        if (GetDispatcher().AddOrRefresh(nt, FilterTimeout, FilterOnlyMain))
                             CallReceiveDataDouble(nt);
                         else
                             CallReceiveData(nt);
