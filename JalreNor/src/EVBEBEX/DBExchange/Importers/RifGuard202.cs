@@ -28,12 +28,12 @@ namespace EVBEBEX.DBExchange.Importers
             DateTime timeOfDay = DateTime.Now;
             try
             {
-                List<ExObject> list = LoadObjects();
-                List<ExSection> list3 = new List<ExSection>();
+                List<ExObject> objects = LoadObjects();
+                List<ExSection> sections = new List<ExSection>();
                 List<ExUser> users = LoadUsers();
                 // Any loader returning null means the database was unreachable; the whole import
                 // is reported as failed.
-                if (list == null || list3 == null || users == null)
+                if (objects == null || sections == null || users == null)
                 {
                     // The error event is raised on a worker thread, so handlers must not assume
                     // they run on the caller's thread.
@@ -45,15 +45,15 @@ namespace EVBEBEX.DBExchange.Importers
                         ErrorText = "not connected"
                     };
                 }
-                MergeSections(ref list, ref list3, ref users);
+                MergeSections(ref objects, ref sections, ref users);
                 return new ImportResult
                 {
                     Time = DateTime.Now - timeOfDay,
                     Success = true,
                     Data = new DataExCollection
                     {
-                        ListObject = list,
-                        ListSection = list3,
+                        ListObject = objects,
+                        ListSection = sections,
                         ListZone = new List<ExZone>(),
                         ListKey = new List<ExKey>(),
                         ListUser = users
@@ -62,10 +62,9 @@ namespace EVBEBEX.DBExchange.Importers
             }
             catch (Exception ex)
             {
-                Exception error = ex;
                 Task.Factory.StartNew(delegate
                 {
-                    this.OnErrorImport?.Invoke(this, new ErrorArgs(error.Message, error.StackTrace));
+                    this.OnErrorImport?.Invoke(this, new ErrorArgs(ex.Message, ex.StackTrace));
                 });
                 return new ImportResult
                 {
