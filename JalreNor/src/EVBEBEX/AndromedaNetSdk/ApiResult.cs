@@ -31,13 +31,11 @@ namespace EVBEBEX.AndromedaNetSdk
         /// </summary>
         public static ApiResult UnknownResult(System.Net.HttpStatusCode code, string message="")
         {
-            var r = new ApiResult() { ErrorCode = (int)code, Message = message, Type = ResultType.None };
-            return r;
+            return new ApiResult() { ErrorCode = (int)code, Message = message, Type = ResultType.None };
         }
         public static ApiResult ErrorResult(int code, string message="")
         {
-            var r = new ApiResult() { ErrorCode = code, Message = message, Type = ResultType.Error };
-            return r;
+            return new ApiResult() { ErrorCode = code, Message = message, Type = ResultType.Error };
         }
         public static ApiResult<T> Success<T>(T data)
         {

@@ -45,7 +45,7 @@ namespace EVBEBEX.Kobra8NetSdk.DataElements
         /// </summary>
         public static Object Object_Add(string pco_number, string obj_type, string obj_name, string obj_city, string obj_region, string obj_adds, string obj_phone, string type_system = "16", string template_num = "1020")
         {
-            var model_for_add = new Object {
+            return new Object {
                 number = pco_number,
                 ObjectNumber = obj_type,
                 name = obj_name,
@@ -57,8 +57,6 @@ namespace EVBEBEX.Kobra8NetSdk.DataElements
                 evnumber = template_num,
                 status = ((int)ObjectSostType.Obsluzhivanie).ToString()
             };
-
-            return model_for_add;
         }
 
         public bool GetStatus()

@@ -19,8 +19,7 @@ namespace EVBEBEX.Kobra8NetSdk.Json
             try
             {
                 // Formatting.None keeps the packet on one line with no indentation.
-                var output = JsonConvert.SerializeObject(data,Formatting.None);
-                return output;
+                return JsonConvert.SerializeObject(data,Formatting.None);
             }
             catch
             {
@@ -36,8 +35,7 @@ namespace EVBEBEX.Kobra8NetSdk.Json
         {
             try
             {
-                T output = JsonConvert.DeserializeObject<T>(json);
-                return output;
+                return JsonConvert.DeserializeObject<T>(json);
             }
             catch
             {

@@ -18,11 +18,10 @@ namespace EVBEBEX.Protocols.OkoUkr
                 var items = value.Split(new[] { "|" }, StringSplitOptions.None);
                 // Fields are split on '|'. Field 0 keeps only its last 8 characters, so
                 // "ABCDEFGHIJ" gives "CDEFGHIJ". Fields 1 and 5 are read as hex.
-                ItemMainPacket parsedPacket = new ItemMainPacket("5614", HelpersMain.HexToInt(items[5]).ToString(),
+                return new ItemMainPacket("5614", HelpersMain.HexToInt(items[5]).ToString(),
                     HelpersMain.NullDelete(items[0].Length > 8 ? items[0].Substring(items[0].Length - 8, 8) : items[0]),
                     HelpersMain.HexToInt(items[1]).ToString(),
                     "", "");
-                return parsedPacket;
             }
             catch
             {
