@@ -254,8 +254,7 @@ namespace EVBEBEX.Integration.Solnonex
         {
             Uri requestUri = new UriBuilder(this.config.Host).SetPath("/object/getOne").Build();
             ObjectByIdRequest request = new ObjectByIdRequest(id);
-            var objects = await LoadObjectsRequest<ObjectByIdRequest>(requestUri, request, cancellationToken);
-            return objects;
+            return await LoadObjectsRequest<ObjectByIdRequest>(requestUri, request, cancellationToken);
         }
 
         public async Task<ObjectModel> LoadSingleObjectByNumber(string number, CancellationToken cancellationToken = default)
