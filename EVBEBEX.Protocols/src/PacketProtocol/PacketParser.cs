@@ -133,15 +133,13 @@ namespace PacketProtocol
                     String ae = (String)NullIfEmpty(SubstringOf(e, 0x13 + z, 0x3));
                     // The single character at offset 4 is passed first, ahead of the two-character
                     // field read from offset 2.
-                    EVBEBEX.Protocols.ItemMainPacket ag = new EVBEBEX.Protocols.ItemMainPacket(
+                    return new EVBEBEX.Protocols.ItemMainPacket(
                         (String)SubstringOf(e, 0x4, 0x1),
                         aa,
                         ab,
                         ac,
                         ad,
                         ae);
-
-                    return ag;
                 }
             }
             catch
@@ -176,14 +174,12 @@ namespace PacketProtocol
                         }
                     }
 
-                    EVBEBEX.Protocols.ItemAnswerPacket ae = new EVBEBEX.Protocols.ItemAnswerPacket(
+                    return new EVBEBEX.Protocols.ItemAnswerPacket(
                         ToAnswerType(SubstringOf(e, 0xA, 0x2)),
                         z,
                         (String)SubstringOf(e, 0xC, 0x2),
                         (String)SubstringOf(e, 0xE, 0x3),
                         EqualsOrdinal(SubstringOf(e, 0x11, 0x1), GetLookupString(18)));
-
-                    return ae;
                 }
             }
             catch
