@@ -8,22 +8,20 @@ namespace Crc16Algorithms
 
         #region Static functions
 
-        public static ushort ComputeCrc16(object buffer, ushort previousCRC)
-        #region
+        public static ushort ComputeCrc16(byte[] buffer, ushort previousCRC)
         {
             ushort CRC = previousCRC;
             ushort CompCRC = 0;
 
-            for (int i = 0; i < ((Array)buffer).Length; i++)
+            for (int i = 0; i < buffer.Length; i++)
             {
-                CompCRC = CRCTABLE[(CRC >> 8 ^ ((byte[])buffer)[i]) & (1 + 2 * 127)];
-                CRC <<= 8 * 1;
+                CompCRC = CRCTABLE[(CRC >> 8 ^ buffer[i]) & 0xFF];
+                CRC <<= 8;
                 CRC ^= CompCRC;
             }
 
             return CRC;
         }
-        #endregion
         #endregion
     }
 }

@@ -5,9 +5,9 @@ namespace HexCodecs
 {
     internal class HexCodec
     {
-        public static string ComputeCrc32Hex(object e)
+        public static string ComputeCrc32Hex(string hexText)
         {
-            byte[] data = ReadHexBytes(e);
+            byte[] data = ReadHexBytes(hexText);
             // The buffer has room for the payload and up to 3 padding bytes.
             byte[] buffer = new byte[data.Length + 3];
             for (int i = 0; i < data.Length; i++)
@@ -54,9 +54,8 @@ namespace HexCodecs
             return value;
         }
 
-        private static byte[] ReadHexBytes(object e)
+        private static byte[] ReadHexBytes(string hexText)
         {
-            string hexText = (string)e;
             // Expects an even-length hex string; an odd trailing character throws.
             return Enumerable.Range(0, hexText.Length)
                 .Where(x => x % 2 == 0)

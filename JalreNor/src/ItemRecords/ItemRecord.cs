@@ -6,16 +6,16 @@ namespace ItemRecords
     internal class ItemRecord
     {
         public string Number { get; set; } = string.Empty;
-        private string two = string.Empty;
-        private string four = string.Empty;
-        private string ntc = string.Empty;
+        private string primaryCode = string.Empty;
+        private string secondaryCode = string.Empty;
+        private string tertiaryCode = string.Empty;
 
-        public string GetPrimaryCode() { return this.two; }
-        public void SetPrimaryCode(string err) { this.two = err; }
-        public string GetSecondaryCode() { return this.four; }
-        public void SetSecondaryCode(string err) { this.four = err; }
-        public string GetTertiaryCode() { return this.ntc; }
-        public void SetTertiaryCode(string err) { this.ntc = err; }
+        public string GetPrimaryCode() { return this.primaryCode; }
+        public void SetPrimaryCode(string err) { this.primaryCode = err; }
+        public string GetSecondaryCode() { return this.secondaryCode; }
+        public void SetSecondaryCode(string err) { this.secondaryCode = err; }
+        public string GetTertiaryCode() { return this.tertiaryCode; }
+        public void SetTertiaryCode(string err) { this.tertiaryCode = err; }
 
     }
 }

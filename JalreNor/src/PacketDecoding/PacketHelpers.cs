@@ -148,9 +148,9 @@ namespace PacketDecoding
             // The text is encoded as UTF-8, while incoming separators are decoded as ASCII; the
             // same 0x14 terminator is appended so the frame can be split by SplitRecords on the
             // receiving side.
-            byte[] body = (byte[])GetBytes5(GetUtf8Encoding(), text);
+            byte[] body = (byte[])GetBytes(GetUtf8Encoding(), text);
             byte[] terminator = new byte[] { 0x14 };
-            return System.Linq.Enumerable.ToArray<byte>(System.Linq.Enumerable.Concat((System.Collections.Generic.IEnumerable<byte>)body, (System.Collections.Generic.IEnumerable<byte>)terminator));
+            return body.Concat(terminator).ToArray();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -214,6 +214,6 @@ namespace PacketDecoding
         internal static object GetUtf8Encoding() { return System.Text.Encoding.UTF8; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetBytes5(object encoding, object text) { return ((System.Text.Encoding)encoding).GetBytes((string)text); }
+        internal static object GetBytes(object encoding, object text) { return ((System.Text.Encoding)encoding).GetBytes((string)text); }
     }
 }

@@ -221,7 +221,7 @@ namespace EVBEBEX.Protocols.BaseClasses
             lock (syncRoot)
             {
                 // Add bytes in byte buffer
-                ByteBuff = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(ByteBuff, value));
+                ByteBuff = ByteBuff.Concat(value).ToArray();
             }
         }
 

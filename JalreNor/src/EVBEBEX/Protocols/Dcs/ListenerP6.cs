@@ -55,7 +55,7 @@ namespace EVBEBEX.Protocols.Dcs
                 {
                     foreach (ItemRecord item in PacketParser.ParseMarkedRecords(ByteBuff))
                     {
-                        var ItemMain = (ItemMainPacket)PacketParser.BuildMainPacket(item);
+                        var ItemMain = PacketParser.BuildMainPacket(item);
 
                         if (ItemMain == null)
                             continue;
