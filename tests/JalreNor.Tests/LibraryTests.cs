@@ -208,9 +208,9 @@ namespace JalreNor.Tests
         public void TeaCipher_DecryptsWhatItEncrypted()
         {
             var data = Encoding.ASCII.GetBytes("kondor payload");
-            var hidden = Cryptography2.TeaCipher.Encrypt(data, 0x1234);
+            var hidden = Cryptography.TeaCipher.Encrypt(data, 0x1234);
             Assert.Equal(24, hidden.Length);
-            Assert.Equal(data, Cryptography2.TeaCipher.Decrypt(hidden, 0x1234));
+            Assert.Equal(data, Cryptography.TeaCipher.Decrypt(hidden, 0x1234));
         }
 
         [Fact]

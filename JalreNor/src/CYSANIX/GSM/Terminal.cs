@@ -15,7 +15,6 @@ using JobPhases;
 using JobScheduling;
 using Localization;
 using Messaging;
-using Messaging2;
 using PacketTypes;
 using QueuedMessages;
 using Telephony.Parsing;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Crc16Algorithms;
-using Cryptography2;
+using Cryptography;
 
 namespace EVBEBEX.Protocols.Kondor
 {
@@ -77,7 +77,7 @@ namespace EVBEBEX.Protocols.Kondor
             PacketLen = BitConverter.ToUInt16(packetLen, 0);
             Identifier = BitConverter.ToUInt32(identifier, 0);
 
-            byte[] train = (byte[])TeaCipher.Decrypt(value.Skip(8).ToArray(), Identifier);
+            byte[] train = TeaCipher.Decrypt(value.Skip(8).ToArray(), Identifier);
 
             if (train == null || train.Length < 10)
                 throw new ArgumentException("");

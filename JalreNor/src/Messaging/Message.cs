@@ -1,4 +1,4 @@
-namespace Messaging2 {
+namespace Messaging {
     /// <summary>
     /// Each factory method pairs a command text with a fixed JobPhase and visibility; IsRequired
     /// and IsArchived stay false until set by the caller.

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace Cryptography2
+namespace Cryptography
 {
     internal class TeaCipher
     {
@@ -13,18 +13,17 @@ namespace Cryptography2
         /// <summary>
         /// Упаковка данных: длина, данные, дополнение до 8 байт, преобразование блоков
         /// </summary>
-        public static byte[] Encrypt(object data, uint salt)
+        public static byte[] Encrypt(byte[] data, uint salt)
         {
-            var source = (byte[])data;
             uint[] s = new uint[4];
             for (int j = 0; j < 4; j++)
                 s[j] = salt ^ key[j];
             uint[] v = new uint[2];
 
-            byte[] text = new byte[GetPaddedLength(source.Length + 4)];
-            byte[] length = BitConverter.GetBytes(source.Length);
+            byte[] text = new byte[GetPaddedLength(data.Length + 4)];
+            byte[] length = BitConverter.GetBytes(data.Length);
             Array.Copy(length, text, length.Length);
-            Array.Copy(source, 0, text, length.Length, source.Length);
+            Array.Copy(data, 0, text, length.Length, data.Length);
 
             MemoryStream m = new MemoryStream(text);
             try
@@ -50,10 +49,9 @@ namespace Cryptography2
         /// <summary>
         /// Распаковка данных, длина которых кратна 8 байтам
         /// </summary>
-        public static byte[] Decrypt(object data, uint salt)
+        public static byte[] Decrypt(byte[] data, uint salt)
         {
-            var source = (byte[])data;
-            if (source.Length % 8 != 0)
+            if (data.Length % 8 != 0)
                 throw new ArgumentException("Invalid data length.", nameof(data));
 
             uint[] s = new uint[4];
@@ -61,8 +59,8 @@ namespace Cryptography2
                 s[j] = salt ^ key[j];
             uint[] v = new uint[2];
 
-            byte[] text = new byte[source.Length];
-            Array.Copy(source, text, source.Length);
+            byte[] text = new byte[data.Length];
+            Array.Copy(data, text, data.Length);
 
             MemoryStream m = new MemoryStream(text);
             try
