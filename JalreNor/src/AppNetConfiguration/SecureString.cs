@@ -220,7 +220,7 @@ namespace AppNetConfiguration
         {
             try
             {
-                output = string.IsNullOrEmpty(value) ? new SecureString() : Parse(value) as SecureString;
+                output = string.IsNullOrEmpty(value) ? new SecureString() : Parse(value);
                 return !string.IsNullOrEmpty(value);
             }
             catch
@@ -243,7 +243,7 @@ namespace AppNetConfiguration
         {
             try
             {
-                output = string.IsNullOrEmpty(value) ? new SecureString() : Parse(value, encoding) as SecureString;
+                output = string.IsNullOrEmpty(value) ? new SecureString() : Parse(value, encoding);
                 return !string.IsNullOrEmpty(value);
             }
             catch
@@ -266,7 +266,7 @@ namespace AppNetConfiguration
         {
             try
             {
-                output = string.IsNullOrEmpty(value) ? new SecureString() : Parse(value, seed) as SecureString;
+                output = string.IsNullOrEmpty(value) ? new SecureString() : Parse(value, seed);
                 return !string.IsNullOrEmpty(value);
             }
             catch
@@ -290,7 +290,7 @@ namespace AppNetConfiguration
         {
             try
             {
-                output = string.IsNullOrEmpty(value) ? new SecureString() : Parse(value, encoding, seed) as SecureString;
+                output = string.IsNullOrEmpty(value) ? new SecureString() : Parse(value, encoding, seed);
                 return !string.IsNullOrEmpty(value);
             }
             catch

@@ -47,8 +47,7 @@ namespace CYSANIX.Sockets.Tcp
                 {
                     ClientSocketList.ForEach(delegate (ClientSession SocketWork)
                     {
-                        SocketValue Serv = (SocketValue)SocketWork;
-                        connectList.Add(Serv);
+                        connectList.Add(SocketWork);
                     });
                 }
 

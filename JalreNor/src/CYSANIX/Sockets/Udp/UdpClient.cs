@@ -240,7 +240,7 @@ namespace CYSANIX.Sockets.Udp
                                 // reachability problems usually appear later as send or receive
                                 // errors.
                                 GetSocket().Connect(serveripep);
-                                remoteEndPoint = (EndPoint)GetSocket().RemoteEndPoint;
+                                remoteEndPoint = GetSocket().RemoteEndPoint;
 
                                 // The buffer is reallocated here with SizeBuffer, because both
                                 // constructors allocate 1024 bytes regardless of buffre_size.

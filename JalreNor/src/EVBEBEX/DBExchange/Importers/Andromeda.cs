@@ -102,7 +102,7 @@ namespace EVBEBEX.DBExchange.Importers
             // failure branch below is taken.
             if (objects != null)
             {
-                objectEx = (ExObject)DataExport.DataExporter.ConvertSecurityObject(objects);
+                objectEx = DataExport.DataExporter.ConvertSecurityObject(objects);
                 sections = LoadObjectSections(objects);
                 zones = LoadObjectZones(objects);
                 users = LoadObjectUsers(objects);

@@ -171,7 +171,7 @@ namespace EVBEBEX.Protocols.BaseClasses
         /// <summary> Создаёт TCP-сервер. </summary>
         public MainTcpServer()
         {
-            this.SocketServer = (TcpServer)CYSANIX.Sockets.SocketsFactory.TcpServer();
+            this.SocketServer = CYSANIX.Sockets.SocketsFactory.TcpServer();
             this.WatchTimer = new System.Timers.Timer();
             // Default port is 15000 and default heartbeat is 30 s. Both are set before
             // InitializeEvents, which reads the heartbeat value.
@@ -186,7 +186,7 @@ namespace EVBEBEX.Protocols.BaseClasses
         /// <inheritdoc cref="MainTcpServer()"/>
         public MainTcpServer(int port)
         {
-            this.SocketServer = (TcpServer)CYSANIX.Sockets.SocketsFactory.TcpServer();
+            this.SocketServer = CYSANIX.Sockets.SocketsFactory.TcpServer();
             this.WatchTimer = new System.Timers.Timer();
             this.PortValue = 15000;
             this.HeartbeatIntervalValue = 30;

@@ -28,7 +28,7 @@ namespace EVBEBEX.Protocols.OkoUkr
                 String[] _packets = PacketHelper.DataSeparator(e.MessageString);
                 for (Int32 i = 0; i < _packets.Length; i++)
                 {
-                    ItemMainPacket packet = (ItemMainPacket)PacketHelper.ParsePacket(_packets[i]);
+                    ItemMainPacket packet = PacketHelper.ParsePacket(_packets[i]);
                     // Records that fail to parse are skipped without any reply, and the loop goes
                     // on to the next one.
                     if (packet == null)

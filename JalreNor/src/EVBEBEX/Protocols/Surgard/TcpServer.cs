@@ -29,10 +29,10 @@ namespace EVBEBEX.Protocols.Surgard
             try
             {
                 // One received message may carry several records, and each is handled on its own.
-                var packets = (string[])PacketHelpers.SplitRecords(e.MessageString);
+                var packets = PacketHelpers.SplitRecords(e.MessageString);
                 for (int i = 0; i < packets.Length; i++)
                 {
-                    var packet = (ItemMainPacket)PacketHelpers.ParseItemPacket(packets[i], NumberIsHEX);
+                    var packet = PacketHelpers.ParseItemPacket(packets[i], NumberIsHEX);
                     if (packet != null)
                     {
                         var client = SocketServer.ConnectionList.Find(x => x.SocketID.Equals(e.ClientID));

@@ -9,7 +9,7 @@ namespace EVBEBEX.Service1c.Client
     public class Service1cClient : IService1cClient
     {
         private readonly Service1cClientOptions _config;
-        private string host => (_config as Service1cClientOptions).Host;
+        private string host => _config.Host;
 
         public Service1cClient(Service1cClientOptions config)
         {
