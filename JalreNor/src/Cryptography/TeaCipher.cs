@@ -25,23 +25,16 @@ namespace Cryptography
             Array.Copy(length, text, length.Length);
             Array.Copy(data, 0, text, length.Length, data.Length);
 
-            MemoryStream m = new MemoryStream(text);
-            try
+            using (MemoryStream m = new MemoryStream(text))
             {
-                int i = 0;
-                while (i < text.Length)
+                for (int i = 0; i < text.Length; i += 8)
                 {
                     v[0] = BitConverter.ToUInt32(text, i);
                     v[1] = BitConverter.ToUInt32(text, i + 4);
                     EncryptBlock(Rounds, v, s);
                     m.Write(BitConverter.GetBytes(v[0]), 0, 4);
                     m.Write(BitConverter.GetBytes(v[1]), 0, 4);
-                    i += 8;
                 }
-            }
-            finally
-            {
-                m.Dispose();
             }
             return text;
         }
@@ -62,23 +55,16 @@ namespace Cryptography
             byte[] text = new byte[data.Length];
             Array.Copy(data, text, data.Length);
 
-            MemoryStream m = new MemoryStream(text);
-            try
+            using (MemoryStream m = new MemoryStream(text))
             {
-                int i = 0;
-                while (i < text.Length)
+                for (int i = 0; i < text.Length; i += 8)
                 {
                     v[0] = BitConverter.ToUInt32(text, i);
                     v[1] = BitConverter.ToUInt32(text, i + 4);
                     DecryptBlock(Rounds, v, s);
                     m.Write(BitConverter.GetBytes(v[0]), 0, 4);
                     m.Write(BitConverter.GetBytes(v[1]), 0, 4);
-                    i += 8;
                 }
-            }
-            finally
-            {
-                m.Dispose();
             }
 
             // The first 4 bytes hold the payload's length; the padding after it is dropped.

@@ -308,15 +308,9 @@ namespace SIPWrap
         {
             // Lines are disposed from a snapshot and then the list is cleared and refilled with
             // indexes 1 through _max_lines, so line indexes are 1-based.
-            LineInfo[] lines = _lines.ToArray();
-            int i = 0;
-
-            while (true)
+            foreach (LineInfo line in _lines.ToArray())
             {
-                if (i >= lines.Length)
-                    break;
-                lines[i].Dispose();
-                i++;
+                line.Dispose();
             }
             _lines.Clear();
 
@@ -448,14 +442,9 @@ namespace SIPWrap
                 return;
 
             _ShutDownCommon();
-            LineInfo[] lines = _lines.ToArray();
-            int i = 0;
-            while (true)
+            foreach (LineInfo line in _lines.ToArray())
             {
-                if (i >= lines.Length)
-                    break;
-                _resetLine(lines[i].Index);
-                i++;
+                _resetLine(line.Index);
             }
             LastStatus = SipStatus.None;
             System.Threading.Thread.Sleep(50);
