@@ -338,21 +338,21 @@ namespace EVBEBEX.DBExchange.Importers
                                     // always get a non-null buffer.
                                     var personData = row["Note"] as byte[] ?? new byte[0];
 
-                                    string val1 = BinaryFieldReader.DevicePeopleFullName(personData);
-                                    string val2 = BinaryFieldReader.DevicePeopleStreet(personData);
-                                    string val3 = BinaryFieldReader.DevicePeopleTown(personData);
-                                    string val4 = BinaryFieldReader.DevicePeopleState(personData);
-                                    string val5 = BinaryFieldReader.DevicePeopleMisc(personData);
-                                    int val6 = BinaryFieldReader.DevicePeopleId(personData);
+                                    string fullName = BinaryFieldReader.DevicePeopleFullName(personData);
+                                    string street = BinaryFieldReader.DevicePeopleStreet(personData);
+                                    string town = BinaryFieldReader.DevicePeopleTown(personData);
+                                    string state = BinaryFieldReader.DevicePeopleState(personData);
+                                    string misc = BinaryFieldReader.DevicePeopleMisc(personData);
+                                    int peopleId = BinaryFieldReader.DevicePeopleId(personData);
 
                                     var obj = new ExObject
                                     {
                                         Id = passId,
-                                        Number = val6.ToString(),
+                                        Number = peopleId.ToString(),
                                         Name = FIO,
-                                        City = val1,
-                                        Region = val2,
-                                        Adds = (val3 + " " + val4 + " " + val6.ToString() + " " + val5).Trim()
+                                        City = fullName,
+                                        Region = street,
+                                        Adds = (town + " " + state + " " + peopleId.ToString() + " " + misc).Trim()
                                     };
 
                                     objects.Add(passId, obj);
@@ -397,26 +397,26 @@ namespace EVBEBEX.DBExchange.Importers
 
                                     var personData = row["Note"] as byte[] ?? new byte[0];
 
-                                    string val1 = BinaryFieldReader.DevicePeopleFullName(personData);
-                                    string val2 = BinaryFieldReader.DevicePeopleStreet(personData);
-                                    string val3 = BinaryFieldReader.DevicePeopleTown(personData);
-                                    string val4 = BinaryFieldReader.DevicePeopleState(personData);
-                                    string val5 = BinaryFieldReader.DevicePeopleMisc(personData);
-                                    int val6 = BinaryFieldReader.DevicePeopleId(personData);
+                                    string fullName = BinaryFieldReader.DevicePeopleFullName(personData);
+                                    string street = BinaryFieldReader.DevicePeopleStreet(personData);
+                                    string town = BinaryFieldReader.DevicePeopleTown(personData);
+                                    string state = BinaryFieldReader.DevicePeopleState(personData);
+                                    string misc = BinaryFieldReader.DevicePeopleMisc(personData);
+                                    int peopleId = BinaryFieldReader.DevicePeopleId(personData);
 
                                     // numb is dereferenced here, inside the try, so a null number
                                     // makes every row throw and be skipped. The result is then
                                     // empty rather than an exception.
-                                    if (numb.Equals(val6.ToString()))
+                                    if (numb.Equals(peopleId.ToString()))
                                     {
                                         var obj = new ExObject
                                         {
                                             Id = passId,
-                                            Number = val6.ToString(),
+                                            Number = peopleId.ToString(),
                                             Name = FIO,
-                                            City = val1,
-                                            Region = val2,
-                                            Adds = (val3 + " " + val4 + " " + val6.ToString() + " " + val5).Trim()
+                                            City = fullName,
+                                            Region = street,
+                                            Adds = (town + " " + state + " " + peopleId.ToString() + " " + misc).Trim()
                                         };
 
                                         objects.Add(passId, obj);
