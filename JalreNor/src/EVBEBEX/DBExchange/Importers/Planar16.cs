@@ -99,10 +99,9 @@ namespace EVBEBEX.DBExchange.Importers
                 var result1 = new ImportResult();
 
                 //ПИШЕМ СКОЛЬКО ПРОЙШЛО ВРЕМЯ С НАЧАЛА ИМПОРТА
-                var time1 = DateTime.Now - startTime;
                 // Time is only filled on the failure paths. Results that succeed keep the default
                 // value.
-                result1.Time = time1;
+                result1.Time = DateTime.Now - startTime;
 
                 result1.Success = false;
 
@@ -728,8 +727,7 @@ namespace EVBEBEX.DBExchange.Importers
 
                                         robjectnew.Number = renum.ToString();
                                         robjectnew.Name = name;
-                                        var item2 = robjectnew;
-                                        dict2.Add(id, item2);
+                                        dict2.Add(id, robjectnew);
                                         break;
                                 }
                             }
