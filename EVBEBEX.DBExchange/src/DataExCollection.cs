@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using EVBEBEX.DBExchange.Data;
-using Object = System.Object;
 
 namespace EVBEBEX.DBExchange
 {
