@@ -29,7 +29,7 @@ namespace EVBEBEX.Integration.Solnonex
         /// restarts from the failure time; an empty AuthToken still forces a new login on the next
         /// call.
         /// </summary>
-        private DateTime lastAuthCheckDateТime = DateTime.MinValue;
+        private DateTime lastAuthCheckDateTime = DateTime.MinValue;
         private SemaphoreSlim authencationSempahore = new SemaphoreSlim(1, 1);
         protected IMemoryCache cache;
 
@@ -63,7 +63,7 @@ namespace EVBEBEX.Integration.Solnonex
                 // and adds a count that was never taken.
                 await authencationSempahore.WaitAsync();
                 AuthToken = token;
-                lastAuthCheckDateТime = DateTime.Now;
+                lastAuthCheckDateTime = DateTime.Now;
             }
             finally
             {
@@ -77,7 +77,7 @@ namespace EVBEBEX.Integration.Solnonex
             // Login runs only when no token is held or at least 30 minutes have passed since the
             // last SetToken call; otherwise a held token is assumed valid and no request is made.
             // For example, a token set at 10:00 is reused at 10:29 and replaced at 10:30.
-            var timeSpan = DateTime.Now - lastAuthCheckDateТime;
+            var timeSpan = DateTime.Now - lastAuthCheckDateTime;
             if (string.IsNullOrWhiteSpace(AuthToken) || timeSpan.TotalMinutes >= 30)
             {
                 var requestUri = new UriBuilder(config.Host).SetPath("jwt").Build();
