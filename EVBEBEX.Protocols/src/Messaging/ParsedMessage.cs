@@ -43,43 +43,43 @@ namespace Messaging
 
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public ParsedMessage(String e)
+        public ParsedMessage(String message)
         {
             // Classification throws nothing itself; any input it cannot sort comes back as None.
-            CommandKind o = ClassifyStatus(e);
-            String z;
+            CommandKind kind = ClassifyStatus(message);
+            String number;
 
             // An acknowledge passes this check but leaves Value empty, since neither branch below
             // applies.
-            if (o == CommandKind.None)
+            if (kind == CommandKind.None)
             {
                 // Unclassifiable input is rejected here, so a constructed instance never has a
                 // None kind.
                 throw new ArgumentException((String)GetResourceString(0x37A));
             }
 
-            if (o == CommandKind.Answer)
+            if (kind == CommandKind.Answer)
             {
                 // As in the packet parser, an answer's device number is read from offset 2; hex
                 // conversion is always tried.
-                z = (String)NullIfEmpty(SubstringOf(e, 0x2, 0x8));
-                var aa = EVBEBEX.Protocols.HelpersMain.NumIsHex(z);
-                this.Value = aa.Item1 ? aa.Item2 : z;
+                number = (String)NullIfEmpty(SubstringOf(message, 0x2, 0x8));
+                var hexNumber = EVBEBEX.Protocols.HelpersMain.NumIsHex(number);
+                this.Value = hexNumber.Item1 ? hexNumber.Item2 : number;
             }
-            else if (o == CommandKind.Item)
+            else if (kind == CommandKind.Item)
             {
-                z = (String)NullIfEmpty(SubstringOf(e, 0x5, 0x8));
-                var aa = EVBEBEX.Protocols.HelpersMain.NumIsHex(z);
-                this.Value = aa.Item1 ? aa.Item2 : z;
+                number = (String)NullIfEmpty(SubstringOf(message, 0x5, 0x8));
+                var hexNumber = EVBEBEX.Protocols.HelpersMain.NumIsHex(number);
+                this.Value = hexNumber.Item1 ? hexNumber.Item2 : number;
             }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public ParsedMessage TryCreate(String e)
+        public ParsedMessage TryCreate(String message)
         {
             try
             {
-                return new ParsedMessage(e);
+                return new ParsedMessage(message);
             }
             catch
             {
@@ -88,24 +88,24 @@ namespace Messaging
         }
 
 
-        internal static CommandKind ClassifyStatus(Object e)
+        internal static CommandKind ClassifyStatus(Object message)
         {
-            return PacketProtocol.PacketParser.ClassifyStatusCode(e);
+            return PacketProtocol.PacketParser.ClassifyStatusCode(message);
         }
 
-        internal static Object GetResourceString(int e)
+        internal static Object GetResourceString(int index)
         {
-            return ResourceLookup.ResourceStrings.GetString(e);
+            return ResourceLookup.ResourceStrings.GetString(index);
         }
 
-        internal static Object SubstringOf(Object e, int o, int z)
+        internal static Object SubstringOf(Object text, int startIndex, int length)
         {
-            return ((System.String)e).Substring(o, z);
+            return ((System.String)text).Substring(startIndex, length);
         }
 
-        internal static Object NullIfEmpty(Object e)
+        internal static Object NullIfEmpty(Object text)
         {
-            return EVBEBEX.Protocols.HelpersMain.NullDelete((String)e);
+            return EVBEBEX.Protocols.HelpersMain.NullDelete((String)text);
         }
     }
 }

@@ -11,16 +11,16 @@ namespace PacketProtocol
     {
         #region Packets
 
-        public static String[] SplitFields(Object e)
+        public static String[] SplitFields(Object message)
         {
             // Fields are separated by the single ASCII control byte 0x14, and empty fields between
             // repeated separators are dropped.
-            Object o = DecodeChars(GetAsciiEncoding(), new Byte[] { 0x14 });
-            Object z = SplitString(e, (Char[])o, StringSplitOptions.RemoveEmptyEntries);
-            return (String[])z;
+            Object separators = DecodeChars(GetAsciiEncoding(), new Byte[] { 0x14 });
+            Object fields = SplitString(message, (Char[])separators, StringSplitOptions.RemoveEmptyEntries);
+            return (String[])fields;
         }
 
-        public static CommandKind ClassifyStatusCode(Object e)
+        public static CommandKind ClassifyStatusCode(Object status)
         {
             CommandKind kind = CommandKind.None;
 
@@ -28,15 +28,15 @@ namespace PacketProtocol
             {
                 // Only inputs of at most two characters can be an acknowledge; longer inputs skip
                 // this check and are compared on their first two characters instead.
-                if (GetLength(e) <= 0x2 && EqualsOrdinal(SubstringOf(e, 0x0, 0x1), GetLookupString(836)))
+                if (GetLength(status) <= 0x2 && EqualsOrdinal(SubstringOf(status, 0x0, 0x1), GetLookupString(836)))
                 {
                     kind = CommandKind.Acknowledge;
                 }
-                else if (EqualsOrdinal(SubstringOf(e, 0x0, 0x2), GetLookupString(842)))
+                else if (EqualsOrdinal(SubstringOf(status, 0x0, 0x2), GetLookupString(842)))
                 {
                     kind = CommandKind.Item;
                 }
-                else if (EqualsOrdinal(SubstringOf(e, 0x0, 0x2), GetLookupString(850)))
+                else if (EqualsOrdinal(SubstringOf(status, 0x0, 0x2), GetLookupString(850)))
                 {
                     kind = CommandKind.Answer;
                 }
@@ -50,26 +50,26 @@ namespace PacketProtocol
             return kind;
         }
 
-        public static EVBEBEX.Protocols.AnswerType ParseAnswerType(Object e)
+        public static EVBEBEX.Protocols.AnswerType ParseAnswerType(Object code)
         {
             try
             {
-                if (OperatorEquals(e, GetLookupString(858)))
+                if (OperatorEquals(code, GetLookupString(858)))
                 {
                     return EVBEBEX.Protocols.AnswerType.CommandArm;
                 }
 
-                if (OperatorEquals(e, GetLookupString(866)))
+                if (OperatorEquals(code, GetLookupString(866)))
                 {
                     return EVBEBEX.Protocols.AnswerType.CommandDisarm;
                 }
 
-                if (OperatorEquals(e, GetLookupString(874)))
+                if (OperatorEquals(code, GetLookupString(874)))
                 {
                     return EVBEBEX.Protocols.AnswerType.CommandOutOn;
                 }
 
-                if (OperatorEquals(e, GetLookupString(882)))
+                if (OperatorEquals(code, GetLookupString(882)))
                 {
                     return EVBEBEX.Protocols.AnswerType.CommandOutOff;
                 }
@@ -84,62 +84,62 @@ namespace PacketProtocol
         /// <summary>
         /// parse provided item string to the EVBEBEX.Protocols.ItemMainPacket class
         /// </summary>
-        /// <param name="e">item request packet</param>
+        /// <param name="packet">item request packet</param>
         /// <returns>EVBEBEX.Protocols.ItemMainPacket</returns>
-        public static EVBEBEX.Protocols.ItemMainPacket ParseItemMainPacket(Object e, Boolean o)
+        public static EVBEBEX.Protocols.ItemMainPacket ParseItemMainPacket(Object packet, Boolean isHex)
         {
             // Short or malformed packets make Substring throw; the catch turns that into a null
             // result.
             try
             {
                 // check if packet command is command
-                if (ClassifyResponse(e) == CommandKind.Item)
+                if (ClassifyResponse(packet) == CommandKind.Item)
                 {
                     // Offset added to the last two field positions; it is always zero here, so
                     // those fields sit at fixed offsets 17 and 19.
-                    Int32 z = 0x0;
-                    String aa = (String)SubstringOf(e, 0x2, 0x2);
+                    Int32 offset = 0x0;
+                    String product = (String)SubstringOf(packet, 0x2, 0x2);
                     // Device number is the eight characters at offset 5, passed through
                     // NullDelete.
-                    String ab = (String)NullIfEmpty(SubstringOf(e, 0x5, 0x8));
+                    String serialNum = (String)NullIfEmpty(SubstringOf(packet, 0x5, 0x8));
 
-                    // When o is true the device number is converted from hex, but only if NumIsHex
-                    // reports success; otherwise the raw text is kept.
-                    if (o)
+                    // When isHex is true the device number is converted from hex, but only if
+                    // NumIsHex reports success; otherwise the raw text is kept.
+                    if (isHex)
                     {
                         // parse data but scan deviceid is hex
-                        System.Tuple<Boolean, String> af = EVBEBEX.Protocols.HelpersMain.NumIsHex(ab);
+                        System.Tuple<Boolean, String> hexSerial = EVBEBEX.Protocols.HelpersMain.NumIsHex(serialNum);
 
-                        if (af.Item1)
+                        if (hexSerial.Item1)
                         {
-                            ab = af.Item2;
+                            serialNum = hexSerial.Item2;
                         }
                     }
 
-                    String ac = (String)SubstringOf(e, 0xD, 0x4);
+                    String label = (String)SubstringOf(packet, 0xD, 0x4);
 
                     // Only the first character of the four-character field is rewritten by the two
                     // replacements; the remaining three are appended unchanged.
-                    ac = (String)ConcatText(ReplaceText(ReplaceText(
-                        SubstringOf(ac, 0x0, 0x1),
+                    label = (String)ConcatText(ReplaceText(ReplaceText(
+                        SubstringOf(label, 0x0, 0x1),
                         GetLookupString(18),
                         GetLookupString(24)),
                         GetLookupString(30),
                         GetLookupString(36)),
-                        SubstringFrom(ac, 0x1));
+                        SubstringFrom(label, 0x1));
 
-                    String ad = (String)NullIfEmpty(SubstringOf(e, 0x11 + z, 0x2));
+                    String devicesStatus = (String)NullIfEmpty(SubstringOf(packet, 0x11 + offset, 0x2));
 
-                    String ae = (String)NullIfEmpty(SubstringOf(e, 0x13 + z, 0x3));
+                    String devicesForce = (String)NullIfEmpty(SubstringOf(packet, 0x13 + offset, 0x3));
                     // The single character at offset 4 is passed first, ahead of the two-character
                     // field read from offset 2.
                     return new EVBEBEX.Protocols.ItemMainPacket(
-                        (String)SubstringOf(e, 0x4, 0x1),
-                        aa,
-                        ab,
-                        ac,
-                        ad,
-                        ae);
+                        (String)SubstringOf(packet, 0x4, 0x1),
+                        product,
+                        serialNum,
+                        label,
+                        devicesStatus,
+                        devicesForce);
                 }
             }
             catch
@@ -153,33 +153,33 @@ namespace PacketProtocol
         /// <summary>
         /// parse provided item string to the EVBEBEX.Protocols.ItemAnswerPacket class
         /// </summary>
-        /// <param name="e">item request packet</param>
+        /// <param name="packet">item request packet</param>
         /// <returns>EVBEBEX.Protocols.ItemAnswerPacket</returns>
-        public static EVBEBEX.Protocols.ItemAnswerPacket ParseItemAnswerPacket(Object e, Boolean o)
+        public static EVBEBEX.Protocols.ItemAnswerPacket ParseItemAnswerPacket(Object packet, Boolean isHex)
         {
             try
             {
-                if (ClassifyResponse(e) == CommandKind.Answer)
+                if (ClassifyResponse(packet) == CommandKind.Answer)
                 {
                     // parse data 
-                    String z = (String)NullIfEmpty(SubstringOf(e, 0x2, 0x8));
+                    String serialNumber = (String)NullIfEmpty(SubstringOf(packet, 0x2, 0x8));
 
-                    if (o)
+                    if (isHex)
                     {
-                        System.Tuple<Boolean, String> ad = EVBEBEX.Protocols.HelpersMain.NumIsHex(z);
+                        System.Tuple<Boolean, String> hexSerial = EVBEBEX.Protocols.HelpersMain.NumIsHex(serialNumber);
 
-                        if (ad.Item1)
+                        if (hexSerial.Item1)
                         {
-                            z = ad.Item2;
+                            serialNumber = hexSerial.Item2;
                         }
                     }
 
                     return new EVBEBEX.Protocols.ItemAnswerPacket(
-                        ToAnswerType(SubstringOf(e, 0xA, 0x2)),
-                        z,
-                        (String)SubstringOf(e, 0xC, 0x2),
-                        (String)SubstringOf(e, 0xE, 0x3),
-                        EqualsOrdinal(SubstringOf(e, 0x11, 0x1), GetLookupString(18)));
+                        ToAnswerType(SubstringOf(packet, 0xA, 0x2)),
+                        serialNumber,
+                        (String)SubstringOf(packet, 0xC, 0x2),
+                        (String)SubstringOf(packet, 0xE, 0x3),
+                        EqualsOrdinal(SubstringOf(packet, 0x11, 0x1), GetLookupString(18)));
                 }
             }
             catch
@@ -198,69 +198,69 @@ namespace PacketProtocol
             return System.Text.Encoding.ASCII;
         }
         
-        internal static Object DecodeChars(Object e, Object o)
+        internal static Object DecodeChars(Object encoding, Object bytes)
         {
-            return ((System.Text.Encoding)e).GetChars((Byte[])o);
+            return ((System.Text.Encoding)encoding).GetChars((Byte[])bytes);
         }
         
-        internal static Object SplitString(Object e, Object o, StringSplitOptions z)
+        internal static Object SplitString(Object text, Object separators, StringSplitOptions options)
         {
-            return ((System.String)e).Split((Char[])o, z);
+            return ((System.String)text).Split((Char[])separators, options);
         }
         
-        internal static int GetLength(Object e)
+        internal static int GetLength(Object text)
         {
-            return ((String)e).Length;
+            return ((String)text).Length;
         }
         
-        internal static Object SubstringOf(Object e, int o, int z)
+        internal static Object SubstringOf(Object text, int startIndex, int length)
         {
-            return ((System.String)e).Substring(o, z);
+            return ((System.String)text).Substring(startIndex, length);
         }
         
-        internal static Object GetLookupString(int e)
+        internal static Object GetLookupString(int index)
         {
-            return ResourceLookup.ResourceStrings.GetString(e);
+            return ResourceLookup.ResourceStrings.GetString(index);
         }
         
-        internal static bool EqualsOrdinal(Object e, Object o)
+        internal static bool EqualsOrdinal(Object left, Object right)
         {
-            return ((String)e).Equals((System.String)o);
+            return ((String)left).Equals((System.String)right);
         }
         
-        internal static bool OperatorEquals(Object e, Object o)
+        internal static bool OperatorEquals(Object left, Object right)
         {
-            return (System.String)e == (System.String)o;
+            return (System.String)left == (System.String)right;
         }
         
-        internal static CommandKind ClassifyResponse(Object e)
+        internal static CommandKind ClassifyResponse(Object packet)
         {
-            return ClassifyStatusCode(e);
+            return ClassifyStatusCode(packet);
         }
         
-        internal static Object NullIfEmpty(Object e)
+        internal static Object NullIfEmpty(Object text)
         {
-            return EVBEBEX.Protocols.HelpersMain.NullDelete((String)e);
+            return EVBEBEX.Protocols.HelpersMain.NullDelete((String)text);
         }
         
-        internal static Object ReplaceText(Object e, Object o, Object z)
+        internal static Object ReplaceText(Object text, Object oldValue, Object newValue)
         {
-            return ((String)e).Replace((System.String)o, (System.String)z);
+            return ((String)text).Replace((System.String)oldValue, (System.String)newValue);
         }
         
-        internal static Object SubstringFrom(Object e, int o)
+        internal static Object SubstringFrom(Object text, int startIndex)
         {
-            return ((System.String)e).Substring(o);
+            return ((System.String)text).Substring(startIndex);
         }
         
-        internal static Object ConcatText(Object e, Object o)
+        internal static Object ConcatText(Object first, Object second)
         {
-            return String.Concat((String)e, (String)o);
+            return String.Concat((String)first, (String)second);
         }
         
-        internal static EVBEBEX.Protocols.AnswerType ToAnswerType(Object e)
+        internal static EVBEBEX.Protocols.AnswerType ToAnswerType(Object code)
         {
-            return ParseAnswerType(e);
+            return ParseAnswerType(code);
         }
         #endregion Other
     }
