@@ -308,9 +308,9 @@ namespace EVBEBEX.Protocols.BaseClasses
         #endregion
 
         /// <summary> Событие срабатывания таймера приостановки. </summary>
-        /// <param name="e"> Объект таймера. </param>
-        /// <param name="o"> Значение времени таймера приостановки. </param>
-        private void WatchTimer_Elapsed(object e, ElapsedEventArgs o)
+        /// <param name="sender"> Объект таймера. </param>
+        /// <param name="e"> Значение времени таймера приостановки. </param>
+        private void WatchTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // The port is reopened only while the server is meant to be running. A port dropped
             // after Stop stays closed: the check is made under the lock that Stop holds.
@@ -329,7 +329,7 @@ namespace EVBEBEX.Protocols.BaseClasses
         }
 
         /// <summary> Обмен с устройством через таймер. </summary>
-        private void HeartbeatTimer_Elapsed(object e, ElapsedEventArgs o)
+        private void HeartbeatTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // The heartbeat is one byte with value zero, sent to every connected client.
             this.SendHeartbeat(new byte[1]);
