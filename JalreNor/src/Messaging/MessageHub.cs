@@ -204,16 +204,16 @@ namespace Messaging {
             return Revision;
         }
 
-        public void SetRevision(int e) {
-            Revision = e;
+        public void SetRevision(int value) {
+            Revision = value;
         }
 
         public bool GetPaused() {
             return Paused;
         }
 
-        public void SetPaused(bool e) {
-            Paused = e;
+        public void SetPaused(bool value) {
+            Paused = value;
         }
 
         /// <summary>

@@ -31,11 +31,11 @@ namespace Parsing
 		/// for null rather than catch. This is an instance method, so it needs an existing
 		/// ValueParser to call it.
 		/// </summary>
-		public ValueParser TryCreate(string e)
+		public ValueParser TryCreate(string value)
 		{
 			try
 			{
-				return new ValueParser(e);
+				return new ValueParser(value);
 			}
 			catch
 			{
@@ -43,20 +43,21 @@ namespace Parsing
 			}
 		}
 
-		internal static PacketDefinitions.PacketKind ToKind(object e)
+		internal static PacketDefinitions.PacketKind ToKind(object text)
 		{
-			return Relay.Parsing.PacketParser.ParseKind(e);
+			return Relay.Parsing.PacketParser.ParseKind(text);
 		}
 
-		internal static object SubstringOf(object e, int o, int s)
+		internal static object SubstringOf(object text, int startIndex, int length)
 		{
-			// Throws on a non-string argument or when o and s fall outside the string.
-			return ((string)e).Substring(o, s);
+			// Throws on a non-string argument or when startIndex and length fall outside the
+			// string.
+			return ((string)text).Substring(startIndex, length);
 		}
 
-		internal static object StripNulls(object e)
+		internal static object StripNulls(object text)
 		{
-			return EVBEBEX.Protocols.HelpersMain.NullDelete((string)e);
+			return EVBEBEX.Protocols.HelpersMain.NullDelete((string)text);
 		}
 		private PacketDefinitions.PacketKind kind;
 		private string tag;

@@ -279,9 +279,9 @@ namespace CYSANIX.GSM
         /// <summary>
         /// Syncing and loading Terminal
         /// </summary>
-        /// <param name="o">to load</param>
+        /// <param name="sender">to load</param>
         /// <param name="e">status</param>
-        private void PortTimer_Elapsed(object o, System.Timers.ElapsedEventArgs e)
+        private void PortTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // Checks run in a fixed order and each one ends the tick: port closed, then terminal
             // not yet identified, then silence, then pending messages. Only an idle, healthy
@@ -967,11 +967,11 @@ namespace CYSANIX.GSM
         /// <summary>
         /// Check if port name is the configured one
         /// </summary>
-        /// <param name="e">checking string</param>
+        /// <param name="portName">checking string</param>
         /// <returns>if names match</returns>
-        private bool IsCurrentPort(string e)
+        private bool IsCurrentPort(string portName)
         {
-            return e.Equals(port.PortName);
+            return portName.Equals(port.PortName);
         }
 
         /// <summary>
