@@ -74,28 +74,28 @@ namespace SIPWrap
                 InputDtmf = string.Empty;
         }
 
-        internal void AppendDtmf(string o)
+        internal void AppendDtmf(string tones)
         {
             lock (syncRoot)
-                InputDtmf += o;
+                InputDtmf += tones;
         }
 
         /// <summary>
         /// A null sound stops playback; any other sound sets PlayFile, so Sound and PlayFile change
         /// together under the lock.
         /// </summary>
-        internal void SetSound(SoundFileInfo o)
+        internal void SetSound(SoundFileInfo sound)
         {
             lock (syncRoot)
             {
-                if(o == null)
+                if(sound == null)
                 {
                     Sound = null;
                     PlayFile = false;
                     return;
                 }
 
-                Sound = o;
+                Sound = sound;
                 PlayFile = true;
             }
         }
@@ -104,12 +104,12 @@ namespace SIPWrap
         /// Matches either the normalised phone or the raw destination string, so callers may pass
         /// either form.
         /// </summary>
-        internal bool IsDestination(string o)
+        internal bool IsDestination(string destination)
         {
             if (Destination == null)
                 return false;
 
-            return Destination.Phone.Equals(o) || Destination.Value.Equals(o);
+            return Destination.Phone.Equals(destination) || Destination.Value.Equals(destination);
         }
 
         /// <summary>
