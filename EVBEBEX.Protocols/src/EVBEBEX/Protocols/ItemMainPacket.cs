@@ -76,7 +76,7 @@ namespace EVBEBEX.Protocols
                 && this.Zone.Equals(obj.Zone);
         }
 
-        internal static object ResolveValue(int e) => 
-            ResourceLookup.ResourceStrings.usuinDy0ZD(e);
+        internal static object ResolveValue(int index) => 
+            ResourceLookup.ResourceStrings.usuinDy0ZD(index);
     }
 }

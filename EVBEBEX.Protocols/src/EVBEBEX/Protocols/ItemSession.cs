@@ -30,7 +30,7 @@ namespace EVBEBEX.Protocols
             this.RemotePort = port;
         }
 
-        internal static object ResolveValue(int e) => 
-            ResourceLookup.ResourceStrings.usuinDy0ZD(e);
+        internal static object ResolveValue(int index) => 
+            ResourceLookup.ResourceStrings.usuinDy0ZD(index);
     }
 }
