@@ -178,7 +178,7 @@ namespace JalreNor.Model.Database
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string ResolveTableName(Type type)
         {
-            var identifier = FluentMapper.EntityMaps.TryGetValue(type, out var entityMap);
+            FluentMapper.EntityMaps.TryGetValue(type, out var entityMap);
             // With no map found, entityMap is null. Null matches no case and falls to the default.
             switch (entityMap)
             {
