@@ -207,10 +207,10 @@ namespace EVBEBEX.DBExchange.Importers
             {
                 while (api_result.Type == ApiResult.ResultType.Success)
                 {
-                    var api_result2 = api_result as ApiResult<IEnumerable<SecurityObject>>;
-                    if (api_result2 != null && api_result2.Data.Count() > 0)
+                    var typed_result = api_result as ApiResult<IEnumerable<SecurityObject>>;
+                    if (typed_result != null && typed_result.Data.Count() > 0)
                     {
-                        objects.AddRange(api_result2.Data);
+                        objects.AddRange(typed_result.Data);
                         // Waits 100 ms between page requests, so a listing of N pages spends about
                         // (N-1) × 100 ms sleeping.
                         Thread.Sleep(100);
@@ -245,10 +245,10 @@ namespace EVBEBEX.DBExchange.Importers
             var api_result = this.andromedaClient().GetObject(number).Result;
             if (api_result.Type == ApiResult.ResultType.Success)
             {
-                var api_result2 = api_result as ApiResult<SecurityObject>;
-                if (api_result2 != null && api_result2.Data != null)
+                var typed_result = api_result as ApiResult<SecurityObject>;
+                if (typed_result != null && typed_result.Data != null)
                 {
-                    return api_result2.Data;
+                    return typed_result.Data;
                 }
             }
             else
@@ -262,8 +262,8 @@ namespace EVBEBEX.DBExchange.Importers
         {
             AndromedaClient client = this.andromedaClient();
             List<ExSection> listData = new List<ExSection>();
-            foreach (SecurityObject object1 in objects)
-                listData.AddRange(LoadObjectSections(object1, client));
+            foreach (SecurityObject security_object in objects)
+                listData.AddRange(LoadObjectSections(security_object, client));
             return listData;
         }
 
@@ -278,12 +278,12 @@ namespace EVBEBEX.DBExchange.Importers
             var api_result = client.GetParts(security_object.Id).Result;
             if (api_result.Type == ApiResult.ResultType.Success)
             {
-                var api_result2 = api_result as ApiResult<IEnumerable<PartObject>>;
+                var typed_result = api_result as ApiResult<IEnumerable<PartObject>>;
                 // An empty part list and a result of another payload type both yield an empty list
                 // without an error.
-                if (api_result2 != null && api_result2.Data.Count() > 0)
+                if (typed_result != null && typed_result.Data.Count() > 0)
                 {
-                    foreach (PartObject part in api_result2.Data)
+                    foreach (PartObject part in typed_result.Data)
                     {
                         // Unlike zones and users, a conversion exception here is not caught, so it
                         // propagates out of the import.
@@ -303,8 +303,8 @@ namespace EVBEBEX.DBExchange.Importers
         {
             AndromedaClient client = this.andromedaClient();
             List<ExZone> listData = new List<ExZone>();
-            foreach (SecurityObject object1 in objects)
-                listData.AddRange(LoadObjectZones(object1, client));
+            foreach (SecurityObject security_object in objects)
+                listData.AddRange(LoadObjectZones(security_object, client));
             return listData;
         }
 
@@ -315,10 +315,10 @@ namespace EVBEBEX.DBExchange.Importers
             var api_result = client.GetZones(security_object.Id).Result;
             if (api_result.Type == ApiResult.ResultType.Success)
             {
-                var api_result2 = api_result as ApiResult<IEnumerable<ZoneObject>>;
-                if (api_result2 != null && api_result2.Data.Count() > 0)
+                var typed_result = api_result as ApiResult<IEnumerable<ZoneObject>>;
+                if (typed_result != null && typed_result.Data.Count() > 0)
                 {
-                    foreach (var zone in api_result2.Data)
+                    foreach (var zone in typed_result.Data)
                     {
                         // A zone that fails to convert is skipped silently and raises no error
                         // event.
@@ -341,8 +341,8 @@ namespace EVBEBEX.DBExchange.Importers
         {
             AndromedaClient client = this.andromedaClient();
             List<ExUser> listData = new List<ExUser>();
-            foreach (SecurityObject object1 in objects)
-                listData.AddRange(LoadObjectUsers(object1, client));
+            foreach (SecurityObject security_object in objects)
+                listData.AddRange(LoadObjectUsers(security_object, client));
             return listData;
         }
 
@@ -353,10 +353,10 @@ namespace EVBEBEX.DBExchange.Importers
             var api_result = client.GetUsers(security_object.Id).Result;
             if (api_result.Type == ApiResult.ResultType.Success)
             {
-                var api_result2 = api_result as ApiResult<IEnumerable<CustomerObject>>;
-                if (api_result2 != null && api_result2.Data.Count() > 0)
+                var typed_result = api_result as ApiResult<IEnumerable<CustomerObject>>;
+                if (typed_result != null && typed_result.Data.Count() > 0)
                 {
-                    foreach (CustomerObject customer in api_result2.Data)
+                    foreach (CustomerObject customer in typed_result.Data)
                     {
                         // A customer that fails to convert is skipped silently and raises no error
                         // event.

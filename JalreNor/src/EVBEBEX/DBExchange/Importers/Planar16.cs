@@ -595,8 +595,8 @@ namespace EVBEBEX.DBExchange.Importers
         /// <returns>Объекты с формированными данные участков</returns>
         private Dictionary<int, ExSection> GetUchastkiy(DataTable item, Dictionary<int, ExObject> objects)
         {
-            var dict1 = new Dictionary<int, int>();
-            var dict2 = new Dictionary<int, ExSection>();
+            var siteByLink = new Dictionary<int, int>();
+            var sections = new Dictionary<int, ExSection>();
             // With no sites, every section would be an orphan, so the table is not even scanned.
             if (item != null && objects.Count > 0)
             {
@@ -622,7 +622,7 @@ namespace EVBEBEX.DBExchange.Importers
 
                                         // There is no try here, so a repeated KOD makes Add throw,
                                         // and the whole import ends in the caller's catch.
-                                        dict1.Add((int)row["KOD"], link);
+                                        siteByLink.Add((int)row["KOD"], link);
                                     }
                                     break;
                                 case 6:
@@ -632,7 +632,7 @@ namespace EVBEBEX.DBExchange.Importers
                                             continue;
                                         }
 
-                                        if (!dict1.ContainsKey(linkUp))
+                                        if (!siteByLink.ContainsKey(linkUp))
                                         {
                                             continue;
                                         }
@@ -641,7 +641,7 @@ namespace EVBEBEX.DBExchange.Importers
                                         // here. The -1 and empty fallbacks are only defaults.
                                         var id = (int)row["KOD"];
                                         var name = row["DEPART"].ToString();
-                                        var robject = dict1.TryGetValue(linkUp, out var linkUpp) ? objects[linkUpp] : null;
+                                        var robject = siteByLink.TryGetValue(linkUp, out var linkUpp) ? objects[linkUpp] : null;
                                         var item2 = new ExSection()
                                         {
                                             Id = id,
@@ -650,7 +650,7 @@ namespace EVBEBEX.DBExchange.Importers
                                             Name = name,
                                             Number = ColumnBytesReader.ExtractRenum(row["ADRES"] as byte[])
                                         };
-                                        dict2.Add(id, item2);
+                                        sections.Add(id, item2);
                                     }
                                     break;
                             }
@@ -658,7 +658,7 @@ namespace EVBEBEX.DBExchange.Importers
                     }
                 }
             }
-            return dict2;
+            return sections;
         }
 
         /// <summary>
@@ -668,8 +668,8 @@ namespace EVBEBEX.DBExchange.Importers
         /// <returns>Объекты с формированными данные зон</returns>
         private Dictionary<int, ExZone> GetZones(DataTable item, Dictionary<int, ExSection> objects)
         {
-            var dict1 = new Dictionary<int, int>();
-            var dict2 = new Dictionary<int, ExZone>();
+            var siteByLink = new Dictionary<int, int>();
+            var zones = new Dictionary<int, ExZone>();
             // With no sections, no zone could be linked, so the table is not scanned.
             if (item != null && objects.Count > 0)
             {
@@ -698,7 +698,7 @@ namespace EVBEBEX.DBExchange.Importers
 
                                         // A repeated KOD throws here, but the surrounding catch
                                         // only drops that one row and the loop goes on.
-                                        dict1.Add((int)row["KOD"], linkk);
+                                        siteByLink.Add((int)row["KOD"], linkk);
                                         break;
 
                                     case 8:
@@ -707,7 +707,7 @@ namespace EVBEBEX.DBExchange.Importers
                                             continue;
                                         }
 
-                                        if (!dict1.ContainsKey(link))
+                                        if (!siteByLink.ContainsKey(link))
                                         {
                                             continue;
                                         }
@@ -716,7 +716,7 @@ namespace EVBEBEX.DBExchange.Importers
                                         var name = row["DEPART"].ToString();
                                         var renum = ColumnBytesReader.ExtractRenumm(row["ADRES"] as byte[]);
 
-                                        var robject = dict1.TryGetValue(link, out var linkUp) ? objects[linkUp] : null;
+                                        var robject = siteByLink.TryGetValue(link, out var linkUp) ? objects[linkUp] : null;
                                         var robjectnew = new ExZone()
                                         {
                                             Id = id,
@@ -727,7 +727,7 @@ namespace EVBEBEX.DBExchange.Importers
 
                                         robjectnew.Number = renum.ToString();
                                         robjectnew.Name = name;
-                                        dict2.Add(id, robjectnew);
+                                        zones.Add(id, robjectnew);
                                         break;
                                 }
                             }
@@ -736,7 +736,7 @@ namespace EVBEBEX.DBExchange.Importers
                     }
                 }
             }
-            return dict2;
+            return zones;
         }
 
         /// <summary>
