@@ -668,7 +668,7 @@ namespace EVBEBEX.DBExchange.Importers
         /// <returns>Объекты с формированными данные зон</returns>
         private Dictionary<int, ExZone> GetZones(DataTable item, Dictionary<int, ExSection> objects)
         {
-            var siteByLink = new Dictionary<int, int>();
+            var sectionByLink = new Dictionary<int, int>();
             var zones = new Dictionary<int, ExZone>();
             // With no sections, no zone could be linked, so the table is not scanned.
             if (item != null && objects.Count > 0)
@@ -698,7 +698,7 @@ namespace EVBEBEX.DBExchange.Importers
 
                                         // A repeated KOD throws here, but the surrounding catch
                                         // only drops that one row and the loop goes on.
-                                        siteByLink.Add((int)row["KOD"], linkk);
+                                        sectionByLink.Add((int)row["KOD"], linkk);
                                         break;
 
                                     case 8:
@@ -707,7 +707,7 @@ namespace EVBEBEX.DBExchange.Importers
                                             continue;
                                         }
 
-                                        if (!siteByLink.ContainsKey(link))
+                                        if (!sectionByLink.ContainsKey(link))
                                         {
                                             continue;
                                         }
@@ -716,7 +716,7 @@ namespace EVBEBEX.DBExchange.Importers
                                         var name = row["DEPART"].ToString();
                                         var renum = ColumnBytesReader.ExtractRenumm(row["ADRES"] as byte[]);
 
-                                        var robject = siteByLink.TryGetValue(link, out var linkUp) ? objects[linkUp] : null;
+                                        var robject = sectionByLink.TryGetValue(link, out var linkUp) ? objects[linkUp] : null;
                                         var robjectnew = new ExZone()
                                         {
                                             Id = id,
