@@ -1,5 +1,3 @@
-using System;
-
 namespace Crc16Algorithms
 {
     internal class Crc16Calculator
@@ -9,6 +7,7 @@ namespace Crc16Algorithms
         #region Static functions
 
         public static ushort ComputeCrc16(byte[] buffer, ushort previousCRC)
+        #region
         {
             ushort CRC = previousCRC;
             ushort CompCRC = 0;
@@ -22,6 +21,7 @@ namespace Crc16Algorithms
 
             return CRC;
         }
+        #endregion
         #endregion
     }
 }
