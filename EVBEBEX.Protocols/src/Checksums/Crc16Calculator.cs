@@ -6,12 +6,12 @@ namespace Checksums
 
         public static ushort ComputeCrc16(byte[] buffer, ushort initial)
         {
-            ushort num = initial;
+            ushort crc = initial;
             for (int i = 0; i < buffer.Length; i++)
             {
-                num = (ushort)((num << 8) ^ CrcTable[((num >> 8) ^ buffer[i]) & 255]);
+                crc = (ushort)((crc << 8) ^ CrcTable[((crc >> 8) ^ buffer[i]) & 255]);
             }
-            return num;
+            return crc;
         }
     }
 }
