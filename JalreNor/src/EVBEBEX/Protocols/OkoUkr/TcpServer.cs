@@ -40,10 +40,9 @@ namespace EVBEBEX.Protocols.OkoUkr
                     if (client != null && !SessionsManager.TryAddSession(packet.Number, e.ClientID, client.RemoteIP, 0))
                         SessionsManager.TouchSession(e.ClientID, packet.Number);
 
-                    var id = ReceivePacket;
                     // The count includes duplicate events, since it rises before the duplicate
                     // check.
-                    ReceivePacket = id + 1;
+                    ReceivePacket++;
 
                     if (GetDispatcher().AddOrRefresh(packet, FilterTimeout, FilterOnlyMain))
                         base.CallReceiveDataDouble(packet);

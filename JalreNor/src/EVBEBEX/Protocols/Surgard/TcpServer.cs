@@ -41,8 +41,7 @@ namespace EVBEBEX.Protocols.Surgard
                         if (client != null && !SessionsManager.TryAddSession(packet.Number, e.ClientID, client.RemoteIP, 0))
                             SessionsManager.TouchSession(e.ClientID, packet.Number);
 
-                        var id = ReceivePacket;
-                        ReceivePacket = id + 1;
+                        ReceivePacket++;
 
                         // A true result marks the event as a repeat within the filter window, so
                         // it goes out as a duplicate instead of new data.
