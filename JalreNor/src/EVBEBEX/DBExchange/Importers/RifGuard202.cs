@@ -299,10 +299,10 @@ namespace EVBEBEX.DBExchange.Importers
                     });
                     // Personnel linked to a merged-away site are moved to the merged site so they
                     // are not left pointing at a removed Id.
-                    foreach (ExUser eXUser in users.Where((ExUser u) => u.ObjectID == child.Id))
+                    foreach (ExUser user in users.Where((ExUser u) => u.ObjectID == child.Id))
                     {
-                        eXUser.ObjectID = key.Id;
-                        eXUser.ObjectNumber = key.Number;
+                        user.ObjectID = key.Id;
+                        user.ObjectNumber = key.Number;
                     }
                 }
             }
@@ -314,56 +314,56 @@ namespace EVBEBEX.DBExchange.Importers
 
         private Dictionary<ExObject, List<ExObject>> GroupSections(List<ExObject> objects)
         {
-            Dictionary<ExObject, List<ExObject>> dictionary = new Dictionary<ExObject, List<ExObject>>();
+            Dictionary<ExObject, List<ExObject>> groups = new Dictionary<ExObject, List<ExObject>>();
             // Sorting by number puts xx00, xx01, ... next to each other, which the neighbour
             // checks below rely on.
-            ExObject[] array = (from v in objects
-                                orderby v.GetNumberInt()
-                                select v).ToArray();
-            for (int num = 0; num < array.Length; num++)
+            ExObject[] sorted = (from v in objects
+                                 orderby v.GetNumberInt()
+                                 select v).ToArray();
+            for (int index = 0; index < sorted.Length; index++)
             {
-                ExObject eXObject = array[num];
+                ExObject first = sorted[index];
                 // A run starts only at a number ending in 00 that is directly followed by the next
                 // number (xx01), so a lone xx00 stays a plain site.
-                if (eXObject.GetNumberInt() % 100 == 0 && num + 1 < array.Length && array[num + 1].GetNumberInt() == eXObject.GetNumberInt() + 1)
+                if (first.GetNumberInt() % 100 == 0 && index + 1 < sorted.Length && sorted[index + 1].GetNumberInt() == first.GetNumberInt() + 1)
                 {
                     // The merged site takes the hundreds part: 1200 gives site number 12.
-                    int objectNumber = eXObject.GetNumberInt() / 100;
-                    List<ExObject> list = new List<ExObject>();
+                    int objectNumber = first.GetNumberInt() / 100;
+                    List<ExObject> members = new List<ExObject>();
                     // Skip the merge when a site numbered exactly like the merged one already
                     // exists, so two sites never share a number.
                     if (!objects.Any((ExObject v) => v.GetNumberInt() == objectNumber))
                     {
                         // At most nine entries (xx00 through xx08) are taken into one group; the
                         // xx00 entry itself becomes section 0.
-                        for (int i = num; i <= num + 8; i++)
+                        for (int i = index; i <= index + 8; i++)
                         {
-                            if (i < array.Length && array[i].GetNumberInt() / 100 == objectNumber)
+                            if (i < sorted.Length && sorted[i].GetNumberInt() / 100 == objectNumber)
                             {
-                                list.Add(array[i]);
+                                members.Add(sorted[i]);
                                 continue;
                             }
                             // Advances past the grouped entries so the next iteration does not
                             // start a new group inside this run; this happens only when a
                             // non-matching entry or the array end stops the run.
-                            num += list.Count - 1;
+                            index += members.Count - 1;
                             break;
                         }
                         // The merged site is a new instance that reuses the Id, type, name and
                         // extra text of the xx00 entry, so sections and personnel point at that
                         // Id.
-                        dictionary.Add(new ExObject
+                        groups.Add(new ExObject
                         {
-                            Id = eXObject.Id,
+                            Id = first.Id,
                             Number = objectNumber.ToString(),
-                            Type = eXObject.Type,
-                            Name = eXObject.Name,
-                            Adds = eXObject.Adds
-                        }, list);
+                            Type = first.Type,
+                            Name = first.Name,
+                            Adds = first.Adds
+                        }, members);
                     }
                 }
             }
-            return dictionary;
+            return groups;
         }
 
         private void RaiseEmptyDataError()
