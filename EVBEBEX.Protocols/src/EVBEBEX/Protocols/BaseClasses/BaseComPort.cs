@@ -301,14 +301,14 @@ namespace EVBEBEX.Protocols.BaseClasses
             int bytesToRead = serialPort.BytesToRead;
             try
             {
-                byte[] array = new byte[bytesToRead];
+                byte[] data = new byte[bytesToRead];
                 // Only the bytes actually read are passed on.
-                Array.Resize(ref array, serialPort.Read(array, 0, bytesToRead));
+                Array.Resize(ref data, serialPort.Read(data, 0, bytesToRead));
                 // Order matters: bytes go into ByteBuff before ParseData runs, so the parser can
                 // look at everything received so far, including this chunk.
-                this.ByteBuffAdd(array);
-                this.CallDataStream(new DataStreamArgs(array, DataStreamType.Read));
-                this.ParseData(array);
+                this.ByteBuffAdd(data);
+                this.CallDataStream(new DataStreamArgs(data, DataStreamType.Read));
+                this.ParseData(data);
             }
             catch (Exception ex)
             {

@@ -20,16 +20,16 @@ public class PacketHelper
         {
             // Fields are separated by tabs and empty fields are kept, so indexes 0, 1 and 5 keep
             // their positions.
-            string[] array = value.Split(new string[1] { "\t" }, StringSplitOptions.None);
+            string[] fields = value.Split(new string[1] { "\t" }, StringSplitOptions.None);
             string recipient = Strings.OkoUkrRecipient;
-            string login = HelpersMain.HexToInt(array[5]).ToString();
+            string login = HelpersMain.HexToInt(fields[5]).ToString();
             // Only the last 8 characters of field 0 are kept, e.g. "0000012345678" gives
             // "12345678".
-            string number = HelpersMain.NullDelete((array[0].Length > 8) ? array[0].Substring(array[0].Length - 8, 8) : array[0]);
-            int hexToInt = HelpersMain.HexToInt(array[1]);
+            string number = HelpersMain.NullDelete((fields[0].Length > 8) ? fields[0].Substring(fields[0].Length - 8, 8) : fields[0]);
+            int code = HelpersMain.HexToInt(fields[1]);
             string eventDate = Strings.at_OkoUkrTcpServer_Packet_cs_Line_12;
             string eventTime = Strings.at_OkoUkrTcpServer_Packet_cs_Line_12;
-            return new ItemMainPacket(recipient, login, number, hexToInt.ToString(), eventDate, eventTime);
+            return new ItemMainPacket(recipient, login, number, code.ToString(), eventDate, eventTime);
         }
         catch
         {

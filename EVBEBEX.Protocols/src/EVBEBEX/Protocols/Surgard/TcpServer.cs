@@ -25,13 +25,12 @@ public sealed class TcpServer : BaseClasses.MainTcpServer
         base.SocketServer_ReceiveMessage(sender, e);
         try
         {
-            string[] array = ItemPacketCodec.SplitRecords(e.MessageString);
-            int i = 0;
+            string[] records = ItemPacketCodec.SplitRecords(e.MessageString);
             // One ACK byte (0x06) is sent per record, even when the record does not parse, so the
             // panel gets an answer for every record it sent.
-            while (i < array.Length)
+            for (int i = 0; i < records.Length; i++)
             {
-                ItemMainPacket itemMainPacket = (ItemMainPacket)ItemPacketCodec.ParseItemPacket(array[i], NumberIsHEX);
+                ItemMainPacket itemMainPacket = ItemPacketCodec.ParseItemPacket(records[i], NumberIsHEX);
                 if (itemMainPacket != null)
                 {
                     SocketValue socketValue = SocketServer.ConnectionList.Find(value => value.SocketID == e.ClientID);
@@ -54,7 +53,6 @@ public sealed class TcpServer : BaseClasses.MainTcpServer
                     }
                 }
                 Send(e.ClientID, new byte[1] { 6 });
-                i++;
             }
         }
         catch (Exception ex)
