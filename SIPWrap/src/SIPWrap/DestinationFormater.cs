@@ -36,13 +36,13 @@ namespace SIPWrap
                 return null;
             }
 
-            CallerIdentifier m = new CallerIdentifier();
+            CallerIdentifier identifier = new CallerIdentifier();
             // Value keeps the untrimmed input, while Phone holds the stripped and normalised form
             // used for matching, as FromSip gives it.
-            m.Value = phone;
-            m.Phone = ConfigPhone(RemoveIgnoredChars(phone)).Trim();
+            identifier.Value = phone;
+            identifier.Phone = ConfigPhone(RemoveIgnoredChars(phone)).Trim();
 
-            return m;
+            return identifier;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -78,12 +78,12 @@ namespace SIPWrap
                     phone = ConfigPhone(phone);
                 }
 
-                CallerIdentifier m = new CallerIdentifier();
-                m.Value = destination;
-                m.Sip = sip;
-                m.Phone = phone.Trim();
+                CallerIdentifier identifier = new CallerIdentifier();
+                identifier.Value = destination;
+                identifier.Sip = sip;
+                identifier.Phone = phone.Trim();
 
-                return m;
+                return identifier;
             }
             catch
             {
@@ -99,14 +99,14 @@ namespace SIPWrap
                 return string.Empty;
             }
 
-            StringBuilder or = new StringBuilder(phone.Length);
-            for (int a = 0; a < phone.Length; a++)
+            StringBuilder kept = new StringBuilder(phone.Length);
+            for (int i = 0; i < phone.Length; i++)
             {
-                if (!this.ignoredChars.Contains(phone[a]))
-                    or.Append(phone[a]);
+                if (!this.ignoredChars.Contains(phone[i]))
+                    kept.Append(phone[i]);
             }
 
-            return or.ToString();
+            return kept.ToString();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -117,10 +117,10 @@ namespace SIPWrap
                 return string.Empty;
             }
 
-            long a;
+            long number;
             // A ten-digit numeric string gets a leading 7, e.g. "9161234567" becomes
             // "79161234567".
-            if (long.TryParse(phone, out a) && phone.Length == 10)
+            if (long.TryParse(phone, out number) && phone.Length == 10)
             {
                 return "7" + phone;
             }
