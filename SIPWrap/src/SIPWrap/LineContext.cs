@@ -123,7 +123,7 @@ namespace SIPWrap
         {
             // Returns false with default(T) both when the key is absent and when the stored value
             // is not a T, including a stored null.
-            if(this.data.TryGetValue(key, out object o) && o is T t)
+            if(this.data.TryGetValue(key, out object stored) && stored is T t)
             {
                 value = t;
                 return true;
@@ -147,17 +147,17 @@ namespace SIPWrap
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal void SetIncoming(CallerIdentifier m)
+        internal void SetIncoming(CallerIdentifier caller)
         {
             this.State = LineStateType.Incoming;
-            this.Caller = m;
+            this.Caller = caller;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal void SetDial(CallerIdentifier m, IDictionary<string, object> data = null)
+        internal void SetDial(CallerIdentifier caller, IDictionary<string, object> data = null)
         {
             this.State = LineStateType.Dial;
-            this.Caller = m;
+            this.Caller = caller;
 
             if (data != null)
             {
