@@ -52,7 +52,7 @@ namespace EVBEBEX.Protocols.Almaz711
 
                         // True means the item was already seen within the filter timeout, so it
                         // goes out as a duplicate.
-                        if (GetDispatcher().AddOrRefresh(nt, FilterTimeout, FilterOnlyMain))
+                        if (GetReceiveTracker().AddOrRefresh(nt, FilterTimeout, FilterOnlyMain))
                             CallReceiveDataDouble(nt);
                         else
                             CallReceiveData(nt);

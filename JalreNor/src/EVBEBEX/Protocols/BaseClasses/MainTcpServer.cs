@@ -108,7 +108,7 @@ namespace EVBEBEX.Protocols.BaseClasses
         /// <summary>
         /// Gives access to the packet expiry service that Start and Stop clear.
         /// </summary>
-        internal PacketCleanup.PacketExpiryService GetDispatcher()
+        internal PacketCleanup.PacketExpiryService GetReceiveTracker()
         {
             return expiry_service;
         }
@@ -116,7 +116,7 @@ namespace EVBEBEX.Protocols.BaseClasses
         /// <summary>
         /// The service set here is the one cleared by the following Start or Stop.
         /// </summary>
-        internal void SetDispatcher(PacketCleanup.PacketExpiryService value)
+        internal void SetReceiveTracker(PacketCleanup.PacketExpiryService value)
         {
             expiry_service = value;
         }

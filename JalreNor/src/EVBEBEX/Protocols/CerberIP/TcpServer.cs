@@ -79,7 +79,7 @@ namespace EVBEBEX.Protocols.CerberIP
 
                                 ReceivePacket++;
 
-                                if (GetDispatcher().AddOrRefresh(reg, FilterTimeout, FilterOnlyMain))
+                                if (GetReceiveTracker().AddOrRefresh(reg, FilterTimeout, FilterOnlyMain))
                                 {
                                     CallReceiveDataDouble(reg);
                                     continue;

@@ -44,7 +44,7 @@ namespace EVBEBEX.Protocols.OkoUkr
                     // check.
                     ReceivePacket++;
 
-                    if (GetDispatcher().AddOrRefresh(packet, FilterTimeout, FilterOnlyMain))
+                    if (GetReceiveTracker().AddOrRefresh(packet, FilterTimeout, FilterOnlyMain))
                         base.CallReceiveDataDouble(packet);
                     else
                         base.CallReceiveData(packet);

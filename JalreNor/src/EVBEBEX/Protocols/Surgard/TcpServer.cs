@@ -45,7 +45,7 @@ namespace EVBEBEX.Protocols.Surgard
 
                         // A true result marks the event as a repeat within the filter window, so
                         // it goes out as a duplicate instead of new data.
-                        if (GetDispatcher().AddOrRefresh(packet, FilterTimeout, FilterOnlyMain))
+                        if (GetReceiveTracker().AddOrRefresh(packet, FilterTimeout, FilterOnlyMain))
                             base.CallReceiveDataDouble(packet);
                         else
                             base.CallReceiveData(packet);
