@@ -83,7 +83,7 @@ namespace EVBEBEX.Protocols.Almaz711
                         ReceivePacket++;
 
                         //проверка пакета фильтром
-                        if (GetDispatcher().AddOrRefresh(packet, FilterTimeout, FilterOnlyMain))
+                        if (GetReceiveTracker().AddOrRefresh(packet, FilterTimeout, FilterOnlyMain))
                         {
                             // A packet the filter flags is handed on as duplicate data only and
                             // never reaches CallReceiveData.

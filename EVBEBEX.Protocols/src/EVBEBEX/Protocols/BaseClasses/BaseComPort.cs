@@ -103,17 +103,17 @@ namespace EVBEBEX.Protocols.BaseClasses
 
         public virtual bool DtrEnable { get; set; }
 
-        internal PacketFilter GetReceiveBuffer()
+        internal PacketFilter GetReceiveTracker()
         {
-            return receiveBuffer;
+            return receiveTracker;
         }
 
-        internal void SetReceiveBuffer(PacketFilter value)
+        internal void SetReceiveTracker(PacketFilter value)
         {
-            receiveBuffer = value;
+            receiveTracker = value;
         }
 
-        private PacketFilter receiveBuffer = new PacketFilter();
+        private PacketFilter receiveTracker = new PacketFilter();
         protected SerialPort serialPort = new SerialPort();
         protected Timer WatchTimer = new Timer();
         protected Timer HeartbeatTimer = new Timer();
@@ -354,7 +354,7 @@ namespace EVBEBEX.Protocols.BaseClasses
                         this.CallComStatus(EVBEBEX.Protocols.ComStatus.Error);
                     }
                 }
-                this.GetReceiveBuffer().ClearPackets();
+                this.GetReceiveTracker().ClearPackets();
                 this.ReceivePacket = 0;
                 // Listening is set before Open, so if Open throws the watchdog keeps retrying
                 // every 5 s until the port opens or Stop is called.
@@ -409,7 +409,7 @@ namespace EVBEBEX.Protocols.BaseClasses
                         this.CallComStatus(EVBEBEX.Protocols.ComStatus.Error);
                     }
                 }
-                this.GetReceiveBuffer().ClearPackets();
+                this.GetReceiveTracker().ClearPackets();
                 this.ComListening = true;
                 this.WatchTimer.Enabled = true;
                 this.HeartbeatTimer.Enabled = true;
@@ -454,7 +454,7 @@ namespace EVBEBEX.Protocols.BaseClasses
                     this.CallErrorMessage(new DataErrorArgs(exServer.StackTrace, exServer.Message));
                     this.CallComStatus(EVBEBEX.Protocols.ComStatus.Error);
                 }
-                this.GetReceiveBuffer().ClearPackets();
+                this.GetReceiveTracker().ClearPackets();
                 this.ReceivePacket = 0;
             }
         }
