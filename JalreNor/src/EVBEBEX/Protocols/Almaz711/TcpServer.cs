@@ -28,34 +28,34 @@ namespace EVBEBEX.Protocols.Almaz711
         {
             try
             {
-                String[] array = PacketHelper.DataSeparator(e.MessageString);
-                for (Int32 f = 0; f < array.Length; f++)
+                String[] dataParts = PacketHelper.DataSeparator(e.MessageString);
+                for (Int32 i = 0; i < dataParts.Length; i++)
                 {
-                    PacketStructure packet = PacketStructure.Build(array[f]);
+                    PacketStructure packet = PacketStructure.Build(dataParts[i]);
                     if (packet == null)
                         continue;
 
                     ItemMainPacket[] itemArray = PacketHelper.ParsePacket(packet).ToArray();
                     for (Int32 j = 0; j < itemArray.Length; j++)
                     {
-                        ItemMainPacket nt = itemArray[j];
-                        if (nt == null)
+                        ItemMainPacket item = itemArray[j];
+                        if (item == null)
                             continue;
 
-                        SocketValue uc = SocketServer.ConnectionList.Find((SocketValue s) => s.SocketID.Equals(e.ClientID));
+                        SocketValue client = SocketServer.ConnectionList.Find((SocketValue s) => s.SocketID.Equals(e.ClientID));
                         // A session that already exists is touched instead of added; nothing
                         // happens if the client is no longer in the connection list.
-                        if (uc != null && !SessionsManager.TryAddSession(nt.Number, e.ClientID, uc.RemoteIP, 0))
-                            SessionsManager.TouchSession(e.ClientID, nt.Number);
+                        if (client != null && !SessionsManager.TryAddSession(item.Number, e.ClientID, client.RemoteIP, 0))
+                            SessionsManager.TouchSession(e.ClientID, item.Number);
 
                         ReceivePacket = ReceivePacket + 1;
 
                         // True means the item was already seen within the filter timeout, so it
                         // goes out as a duplicate.
-                        if (GetReceiveTracker().AddOrRefresh(nt, FilterTimeout, FilterOnlyMain))
-                            CallReceiveDataDouble(nt);
+                        if (GetReceiveTracker().AddOrRefresh(item, FilterTimeout, FilterOnlyMain))
+                            CallReceiveDataDouble(item);
                         else
-                            CallReceiveData(nt);
+                            CallReceiveData(item);
                     }
 
                     // The echo reply is sent once per packet, after all of its items are
