@@ -81,35 +81,35 @@ namespace CYSANIX.Sockets.Tcp
 
         #region private methods
 
-        private void ErrorRun(ServerErrorType e, string o = "")
+        private void ErrorRun(ServerErrorType type, string message = "")
         {
             // Every event is raised on a thread-pool task, so handlers never block the socket
             // callbacks or the caller, but their order relative to each other is not guaranteed.
-            Task.Factory.StartNew(() => ServerErrors?.Invoke(this, new ErrorServerArgs(e, o)));
+            Task.Factory.StartNew(() => ServerErrors?.Invoke(this, new ErrorServerArgs(type, message)));
         }
-        private void ServerStatusRun(ServerStatus e)
+        private void ServerStatusRun(ServerStatus status)
         {
-            Task.Factory.StartNew(() => ListenerStatus?.Invoke(this, e));
+            Task.Factory.StartNew(() => ListenerStatus?.Invoke(this, status));
         }
-        private void ClientConnectRun(ClientSession e)
+        private void ClientConnectRun(ClientSession client)
         {
-            Task.Factory.StartNew(() => ClientConnect?.Invoke(this, new ClientConnectionArgs(e.SocketID, e.RemoteIP, e.RemotePort)));
+            Task.Factory.StartNew(() => ClientConnect?.Invoke(this, new ClientConnectionArgs(client.SocketID, client.RemoteIP, client.RemotePort)));
         }
-        private void ClientDisconnectRun(ClientSession e)
+        private void ClientDisconnectRun(ClientSession client)
         {
-            Task.Factory.StartNew(() => ClientDisconnect?.Invoke(this, new ClientConnectionArgs(e.SocketID, e.RemoteIP, e.RemotePort)));
+            Task.Factory.StartNew(() => ClientDisconnect?.Invoke(this, new ClientConnectionArgs(client.SocketID, client.RemoteIP, client.RemotePort)));
         }
         /// <summary>
         /// The byte array passed here must not be reused by the caller, since the handler reads it
         /// later on another thread.
         /// </summary>
-        private void ReceiveMessageRun(nint e, byte[] o)
+        private void ReceiveMessageRun(nint clientId, byte[] value)
         {
-            Task.Factory.StartNew(() => ReceiveMessage?.Invoke(this, new ReceiveServerArgs(e, o, StringEcncoding)));
+            Task.Factory.StartNew(() => ReceiveMessage?.Invoke(this, new ReceiveServerArgs(clientId, value, StringEcncoding)));
         }
-        private void SendMessageRun(nint e, int o)
+        private void SendMessageRun(nint clientId, int size)
         {
-            Task.Factory.StartNew(() => SendMessage?.Invoke(this, new SendServerArgs(e, o)));
+            Task.Factory.StartNew(() => SendMessage?.Invoke(this, new SendServerArgs(clientId, size)));
         }
 
         #endregion
