@@ -63,9 +63,9 @@ namespace HexCodecs
                 .ToArray();
         }
 
-        private static string ToHexText(byte[] e)
+        private static string ToHexText(byte[] bytes)
         {
-            return BitConverter.ToString(e).Replace((string)Localization.AssemblyCryptoHelper.DecryptStringAt(2312), "");
+            return BitConverter.ToString(bytes).Replace((string)Localization.AssemblyCryptoHelper.DecryptStringAt(2312), "");
         }
     }
 }

@@ -11,11 +11,11 @@ namespace ItemRecords
         private string tertiaryCode = string.Empty;
 
         public string GetPrimaryCode() { return this.primaryCode; }
-        public void SetPrimaryCode(string err) { this.primaryCode = err; }
+        public void SetPrimaryCode(string value) { this.primaryCode = value; }
         public string GetSecondaryCode() { return this.secondaryCode; }
-        public void SetSecondaryCode(string err) { this.secondaryCode = err; }
+        public void SetSecondaryCode(string value) { this.secondaryCode = value; }
         public string GetTertiaryCode() { return this.tertiaryCode; }
-        public void SetTertiaryCode(string err) { this.tertiaryCode = err; }
+        public void SetTertiaryCode(string value) { this.tertiaryCode = value; }
 
     }
 }

@@ -623,12 +623,12 @@ namespace CYSANIX.GSM
         /// <summary>
         /// Internal state status
         /// </summary>
-        /// <param name="e">com open</param>
-        /// <param name="o">terminal connected</param>
-        private void SetStatus(bool e = false, bool o = false)
+        /// <param name="comOpen">com open</param>
+        /// <param name="terminalConnected">terminal connected</param>
+        private void SetStatus(bool comOpen = false, bool terminalConnected = false)
         {
-            ComStatus = e;
-            TerminalStatus = o;
+            ComStatus = comOpen;
+            TerminalStatus = terminalConnected;
         }
 
         /// <summary>
