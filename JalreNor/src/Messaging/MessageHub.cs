@@ -149,7 +149,7 @@ namespace Messaging {
 
         }
 
-        public void AddSendStatusHandler(MessageSendStatusHandler e) {
+        public void AddSendStatusHandler(MessageSendStatusHandler handler) {
             MessageSendStatusHandler original;
             MessageSendStatusHandler current = this.sendStatusHandlers;
             MessageSendStatusHandler combined;
@@ -157,41 +157,41 @@ namespace Messaging {
             // between the read and the write, so concurrent subscriptions are not lost.
             do {
                 original = current;
-                combined = (MessageSendStatusHandler)Delegate.Combine(original, e);
+                combined = (MessageSendStatusHandler)Delegate.Combine(original, handler);
                 current = Interlocked.CompareExchange(ref this.sendStatusHandlers, combined, original);
             } while ((object)original != (object)current);
         }
 
-        public void RemoveSendStatusHandler(MessageSendStatusHandler e) {
+        public void RemoveSendStatusHandler(MessageSendStatusHandler handler) {
             MessageSendStatusHandler original;
             MessageSendStatusHandler current = this.sendStatusHandlers;
             MessageSendStatusHandler reduced;
             do {
                 original = current;
                 // Removing a handler that was never added leaves the list as it was.
-                reduced = (MessageSendStatusHandler)Delegate.Remove(original, e);
+                reduced = (MessageSendStatusHandler)Delegate.Remove(original, handler);
                 current = Interlocked.CompareExchange(ref this.sendStatusHandlers, reduced, original);
             } while ((object)original != (object)current);
         }
 
-        public void AddReceiveHandler(MessageReceiveHandler e) {
+        public void AddReceiveHandler(MessageReceiveHandler handler) {
             MessageReceiveHandler original;
             MessageReceiveHandler current = this.receiveHandlers;
             MessageReceiveHandler combined;
             do {
                 original = current;
-                combined = (MessageReceiveHandler)Delegate.Combine(original, e);
+                combined = (MessageReceiveHandler)Delegate.Combine(original, handler);
                 current = Interlocked.CompareExchange(ref this.receiveHandlers, combined, original);
             } while ((object)original != (object)current);
         }
 
-        public void RemoveReceiveHandler(MessageReceiveHandler e) {
+        public void RemoveReceiveHandler(MessageReceiveHandler handler) {
             MessageReceiveHandler original;
             MessageReceiveHandler current = this.receiveHandlers;
             MessageReceiveHandler reduced;
             do {
                 original = current;
-                reduced = (MessageReceiveHandler)Delegate.Remove(original, e);
+                reduced = (MessageReceiveHandler)Delegate.Remove(original, handler);
                 current = Interlocked.CompareExchange(ref this.receiveHandlers, reduced, original);
             } while ((object)original != (object)current);
         }
